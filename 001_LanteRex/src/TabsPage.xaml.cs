@@ -1,0 +1,12 @@
+using LanteRex.ViewModels;
+
+namespace LanteRex
+{
+	public partial class TabsPage: Views.GenericBaseTabbedPage<TabsViewModel>
+	{
+		public TabsPage()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,27 @@
+using System.Linq;
+using LanteRex.ViewModels.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace LanteRex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DocumentListViewWithoutHeader : ContentView
+    {
+        public DocumentListViewWithoutHeader()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Scrolls with animation so the first file sits at the top of the list.
+        /// </summary>
+        public void ScrollToTop()
+        {
+            // ItemsSource must already be set, because Cast throws on null; an empty list yields
+            // null.
+            var popElement = RecentsListView.ItemsSource.Cast<object>().FirstOrDefault();
+            RecentsListView.ScrollTo(popElement, ScrollToPosition.Start, true);
+        }
+    }
+}
