@@ -131,7 +131,7 @@ namespace LanteRex.Core.Helpers
 
                 // A true result from DisplayAlert means the positive button, such as "OK" or
                 // "Yes", was chosen.
-                return new Result<ShowTaskPromptResponse> { Value = showYesOption ? ShowTaskPromptResponse.PositiveResponse : ShowTaskPromptResponse.NegativeResponse };
+                return new Result<ShowTaskPromptResponse> { Value = showYesOption ? ShowTaskPromptResponse.PromptMessageAffirmed : ShowTaskPromptResponse.PromptMessageDeclineOrCancelled };
             }
 
             return new Result<ShowTaskPromptResponse> { Value = ShowTaskPromptResponse.NoPromptToDisplay };
@@ -264,7 +264,7 @@ namespace LanteRex.Core.Helpers
         /// <param name="request"></param>
         /// <returns></returns>
         public async Task<TaskInstanceCommentsResponse> GetTaskInstanceCommentsAsync(
-            TaskInstanceCommentsRequestArgs request)
+            GetTaskCommentsRequest request)
         {
             // There is no connectivity check here; a transport failure simply yields the default
             // unsuccessful response below.
@@ -362,7 +362,7 @@ namespace LanteRex.Core.Helpers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        public async Task<Result<TaskDetails>> GetMyTaskInstanceAsync(MyTaskDetailsRequestArgs request)
+        public async Task<Result<TaskDetails>> GetMyTaskInstanceAsync(GetTaskDetailsRequest request)
         {
             var connectivityResult = CheckInternetConnectivity();
 
@@ -483,7 +483,7 @@ namespace LanteRex.Core.Helpers
 
             var intrayArgs = isRecentDocumentsPage
                 ? null
-                : new IntrayDocumentsRequestArgs
+                : new GetIntrayContentRequest
                 {
                     IntrayId = currentIntray.Id,
                     IntrayType = !FeatureCompatibility.SupportsUserIntrays(_platformService.Settings.SessionInfo.ServerVersion)
@@ -926,7 +926,7 @@ namespace LanteRex.Core.Helpers
             return new KeyIndexValue[0];
         }
 
-        public async Task<Result<GetRecentIndexesResponse>> GetIndexValuesForCabinet(RecentIndexesRequestArgs args)
+        public async Task<Result<GetRecentIndexesResponse>> GetIndexValuesForCabinet(GetRecentIndexesRequest args)
         {
             try
             {
@@ -1063,7 +1063,7 @@ namespace LanteRex.Core.Helpers
 
                         switch (uploadResultsVmResponse.UploadStatus)
                         {
-                            case DocumentUploadStatus.UploadCompleted:
+                            case DocumentUploadStatus.SuccessfullyAdded:
                                 // Progress is forced to 1 both on completion and on timeout so the
                                 // caller's progress display finishes.
                                 progressCallBack.Invoke(1);
@@ -1085,7 +1085,7 @@ namespace LanteRex.Core.Helpers
                                 break;
                             case DocumentUploadStatus.FailedAntiVirusCheck:
                                 return PredefinedResults.FailedAntiVirusCheck;
-                            case DocumentUploadStatus.FailedAddToIntray:
+                            case DocumentUploadStatus.FailedToAddToIntray:
                                 return PredefinedResults.FailedToAddToIntray;
                             default:
                                 return PredefinedResults.FailureConnectingToS3;

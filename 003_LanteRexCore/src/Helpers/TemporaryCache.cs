@@ -142,6 +142,13 @@ namespace LanteRex.Core.Helpers
         }
     }
 
+    public class CachedKeyIndexValues
+    {
+        public string Key { get; set; }
+        public List<KeyIndexValue> KeyIndexValues { get; set; }
+        public DateTime CacheExpirationTime { get; set; }
+    }
+
     public class CachedCollections<FileItem>
     {
         public string Name { get; set; }

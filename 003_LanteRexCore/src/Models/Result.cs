@@ -1,5 +1,4 @@
 using System;
-using LanteRex.MobileService.Shared.Messages;
 
 namespace LanteRex.Core.Models
 {

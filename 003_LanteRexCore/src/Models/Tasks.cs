@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LanteRex.Core.Helpers;
-using LanteRex.MobileService.Shared.Messages;
 
 namespace LanteRex.Core.Models
 {

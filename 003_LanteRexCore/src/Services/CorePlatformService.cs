@@ -177,7 +177,7 @@ namespace LanteRex.Core.Services
                 // The TIFF-to-PDF rename rule is repeated in GetTemporarySavePath and IsCached;
                 // all three must agree or cached PDFs are never found.
                 bool convertToPdf = FileTypesExtension
-                        .IsType(fileItem.Extension, FileTypesExtension.FileType.IsTiff) &&
+                        .IsType(fileItem.Extension, FileTypesExtension.FileType.TIF) &&
                     SupportsTifToPdfConversion;
                 string fileNameToSave = convertToPdf
                     ? fileItem.FileName.Replace(".tiff", ".pdf").Replace(".tif", ".pdf")
@@ -201,7 +201,7 @@ namespace LanteRex.Core.Services
         public string GetTemporarySavePath(FileItem fileItem)
         {
             bool convertToPdf = FileTypesExtension
-                    .IsType(fileItem.Extension, FileTypesExtension.FileType.IsTiff) &&
+                    .IsType(fileItem.Extension, FileTypesExtension.FileType.TIF) &&
                                 SupportsTifToPdfConversion;
             string fileNameToSave = convertToPdf
                 ? fileItem.FileName.Replace(".tiff", ".pdf")
@@ -217,7 +217,7 @@ namespace LanteRex.Core.Services
             // Only top-level paths are checked, so attachments stored in subfolders never count as
             // cached here.
             bool convertToPdf = FileTypesExtension
-                    .IsType(fileItem.Extension, FileTypesExtension.FileType.IsTiff) &&
+                    .IsType(fileItem.Extension, FileTypesExtension.FileType.TIF) &&
                                 SupportsTifToPdfConversion;
             string fileNameToSave = convertToPdf
                 ? fileItem.FileName.Replace(".tiff", ".pdf").Replace(".tif", ".pdf")
@@ -283,5 +283,17 @@ namespace LanteRex.Core.Services
         public virtual GoPlatform Platform => GoPlatform.Unknown;
 
         public virtual string IconsPath => string.Empty;
+
+        public abstract string AppVersion();
+        public abstract MailItem CreateMailItem(FileItem fileItem);
+        public abstract bool IsRenderedInWebViewer(FileItem fileItem);
+        public abstract Result SaveAttachment(FileItem attachment);
+
+        /// <summary>
+        /// No platform here reads the code through the desktop product, so the scan page falls
+        /// back to manual entry.
+        /// </summary>
+        public virtual Task<Result<string>> GetQrCodeViaCabiBond() =>
+            Task.FromResult(new Result<string> { Success = false, Status = StatusCode.RequestServerUpgrade });
     }
 }
