@@ -1,4 +1,3 @@
-using FFImageLoading.Forms;
 using LanteRex.Core.Models;
 using LanteRex.ViewModels;
 using Xamarin.Forms.Xaml;

@@ -25,7 +25,7 @@ namespace LanteRex
         {
             InitializeComponent();
             _platformService = SimpleIoc.Default.GetInstance<IPlatformService>();
-            if (_platformService.Platform != GoPlatform.WinPhone)
+            if (_platformService.Platform != GoPlatform.WPF)
             {
                 InitScanView();
                 SettingsToolbarItem.IconImageSource = ImageSource.FromResource("LanteRex.Images.CogIconWhite.png");

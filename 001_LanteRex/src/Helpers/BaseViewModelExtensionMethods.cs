@@ -13,7 +13,7 @@ namespace LanteRex.Helpers
     /// Only the service availability messages update NoInternetAccess and skip the follow-up. Every
     /// other message, known or not, runs followUpAction if it is non-null.
     /// </summary>
-    public static void HandleMessages(this BaseViewModel viewModel, ActionMessages receivedActionMessage, Action followUpAction)
+    public static void HandleMessages(this BaseViewModel viewModel, ActionMessages receivedActionMessage, Action followUpAction = null)
     {
       switch (receivedActionMessage)
       {

@@ -11,6 +11,8 @@ using LanteRex.Helpers;
 using LanteRex.Model;
 using LanteRex.MobileService.Shared.Response;
 
+using static LanteRex.ViewModels.OtherIntraysViewModel;
+
 namespace LanteRex.ViewModels
 {
     /// <summary>
@@ -264,7 +266,7 @@ namespace LanteRex.ViewModels
             this.SelectedIntray = isDefaultIntray
                     ? this.Intrays.FirstOrDefault(i =>
                     i.Id == this._platformService.Settings.SessionInfo.UserId &&
-                    (i.IntrayType == IntrayType.Personal || i.IntrayType == IntrayType.UserGroup))
+                    (i.IntrayType == IntrayType.MyIntray || i.IntrayType == IntrayType.UserIntray))
                     : this.Intrays.FirstOrDefault(i => i.FolderId == selectedFolderId);
 
             // A found in-tray with FolderId 0 or less still counts as not loaded, which keeps the

@@ -74,7 +74,7 @@ namespace LanteRex.ViewModels
                     this.MessageToDisplay = validateResult.ErrorMessage;
                     this.CanConnect = true;
                     // On iOS the button reads "Retry", on other platforms "Scan Code".
-                    this.ButText = this._platformService.Platform == GoPlatform.ios ? "Retry" : "Scan Code";
+                    this.ButText = this._platformService.Platform == GoPlatform.iOS ? "Retry" : "Scan Code";
                 }
                 else
                 {

@@ -1,13 +1,11 @@
 using LanteRex.Model;
 using LanteRex.Core.Models;
-using LanteRex.ViewModels.CollectionsAndLists.Intrays;
 using Xamarin.Forms;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Views;
 using LanteRex.Core.Helpers;
-using LanteRex.Core.Helpers.CommonFuncionalities;
 using LanteRex.Core.Interfaces;
 using LanteRex.MobileService.Shared.GoogleAnalytics.Classes;
 using LanteRex.Services;

@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Views;
 using LanteRex.Core.Helpers;
-using LanteRex.Core.Helpers.CommonFuncionalities;
 using LanteRex.Core.Interfaces;
 using LanteRex.Core.Models;
 using LanteRex.Helpers;

@@ -246,7 +246,7 @@ namespace LanteRex.ViewModels
                     {
                         Name = _platformService.Settings.SessionInfo.UserName,
                         Id = -1,
-                        IntrayType = MobileService.Shared.Response.IntrayType.User
+                        IntrayType = MobileService.Shared.Response.IntrayType.UserIntray
                     };
                     _navigationService.NavigateTo(ViewModelLocator.MyIntrayPageKey, intrayDetails);
                 }

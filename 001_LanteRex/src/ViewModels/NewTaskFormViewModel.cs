@@ -7,6 +7,7 @@ using GalaSoft.MvvmLight.Views;
 using LanteRex.Core.Helpers;
 using LanteRex.Core.Interfaces;
 using LanteRex.Core.Models;
+using LanteRex.Helpers;
 using LanteRex.Model;
 using LanteRex.MobileService.Shared.Request;
 using LanteRex.MobileService.Shared.Response;
@@ -101,7 +102,7 @@ namespace LanteRex.ViewModels
             // CanCompleteTask rejects.
             get => _newTaskWorker ?? new AssignToWorker
                    {
-                       WorkerType = WorkerType.None,
+                       WorkerType = (int)TaskMemberTypeEnum.None,
                        WorkerId = -1,
                        WorkerName = string.Empty
                    };
@@ -226,7 +227,7 @@ namespace LanteRex.ViewModels
 
         public bool CanCompleteTask => NewTaskWorker != null
                                        && NewTaskWorker.WorkerId > 0
-                                       && NewTaskWorker.WorkerType > WorkerType.None;
+                                       && NewTaskWorker.WorkerType > (int)TaskMemberTypeEnum.None;
 
         public ICommand CompleteTaskCommand { get; }
 
@@ -278,7 +279,7 @@ namespace LanteRex.ViewModels
                         var result = new Result
                         {
                             ErrorMessage = taskActionResult.Value.ErrorMessage,
-                            Status = StatusCode.TaskCannotBeActionedNow
+                            Status = StatusCode.FailedToActionTask
                         };
                         result.ResolveFailure();
                         // A failed action may still leave the list stale; in that case the pages

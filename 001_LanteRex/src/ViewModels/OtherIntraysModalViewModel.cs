@@ -13,6 +13,8 @@ using LanteRex.Core.Models;
 using LanteRex.Helpers;
 using LanteRex.Model;
 
+using static LanteRex.ViewModels.OtherIntraysViewModel;
+
 namespace LanteRex.ViewModels
 {
     public class OtherIntraysModalViewModel : BaseViewModel
@@ -154,7 +156,7 @@ namespace LanteRex.ViewModels
                             {
                                 FileId = SelectedFile.FileId,
                                 IntrayFolderId = SelectedGroup.FolderId,
-                                IntrayName = SelectedGroup.IntrayType == MobileService.Shared.Response.IntrayType.Group ? SelectedGroup.Name : SelectedGroup.Name.Split(' ')[0]
+                                IntrayName = SelectedGroup.IntrayType == MobileService.Shared.Response.IntrayType.GroupIntray ? SelectedGroup.Name : SelectedGroup.Name.Split(' ')[0]
                             });
 
                         if (!putRequestResult.Success)
@@ -171,7 +173,7 @@ namespace LanteRex.ViewModels
                         // source is known, its folder id is zero or more, and the target has a
                         // real intray type. Otherwise the cache is left as it is and relies on
                         // RefreshRequired.
-                        if (SourceIntray != null && SourceIntray.FolderId >= 0 && SelectedGroup.IntrayType != MobileService.Shared.Response.IntrayType.None)
+                        if (SourceIntray != null && SourceIntray.FolderId >= 0 && SelectedGroup.IntrayType != MobileService.Shared.Response.IntrayType.Undefined)
                         {
                             TemporaryCache.RemoveFromCache($"{SourceIntray.FolderId}", SelectedFile);
                         }
@@ -264,10 +266,10 @@ namespace LanteRex.ViewModels
         {
             // Servers without user intrays have every intray treated as a group, so headings and
             // counts fall back to Groups.
-            return intrayProfile.IntrayType != MobileService.Shared.Response.IntrayType.Group
+            return intrayProfile.IntrayType != MobileService.Shared.Response.IntrayType.GroupIntray
                    && _platformService.Settings.SessionInfo.ServerVersion.SupportsUserIntrays()
                 ? intrayProfile.IntrayType
-                : MobileService.Shared.Response.IntrayType.Group;
+                : MobileService.Shared.Response.IntrayType.GroupIntray;
         }
 
         bool IsMyIntray(IntrayProfile intray)
@@ -275,7 +277,7 @@ namespace LanteRex.ViewModels
             int myUserId = _platformService.Settings.SessionInfo.UserId;
             // An intray is the user's own only when its Id matches the session user id and its
             // type is User. A group with the same Id does not count.
-            return intray.Id == myUserId && intray.IntrayType == MobileService.Shared.Response.IntrayType.User;
+            return intray.Id == myUserId && intray.IntrayType == MobileService.Shared.Response.IntrayType.UserIntray;
         }
 
         void LoadIntrayData()
@@ -284,10 +286,10 @@ namespace LanteRex.ViewModels
          
             // Groups are listed first. User intrays are appended only when the server version
             // supports them, so they are dropped entirely on older servers.
-            var intrays = ItemsCollection.Where(i => i.IntrayType == MobileService.Shared.Response.IntrayType.Group).ToList();
+            var intrays = ItemsCollection.Where(i => i.IntrayType == MobileService.Shared.Response.IntrayType.GroupIntray).ToList();
             if (_platformService.Settings.SessionInfo.ServerVersion.SupportsUserIntrays())
             {
-                intrays.AddRange(ItemsCollection.Where(i => i.IntrayType == MobileService.Shared.Response.IntrayType.User));
+                intrays.AddRange(ItemsCollection.Where(i => i.IntrayType == MobileService.Shared.Response.IntrayType.UserIntray));
             }
 
             IntrayProfile myIntray = null;
@@ -310,9 +312,9 @@ namespace LanteRex.ViewModels
                     var type = GetIntrayType(item);
                     // Groups go under Groups, and user intrays go under Users only when the server
                     // supports them. Any other type is collected under an empty heading.
-                    string heading = type == MobileService.Shared.Response.IntrayType.Group
+                    string heading = type == MobileService.Shared.Response.IntrayType.GroupIntray
                         ? OtherIntraysHeaders.Groups
-                        : item.IntrayType == MobileService.Shared.Response.IntrayType.User
+                        : item.IntrayType == MobileService.Shared.Response.IntrayType.UserIntray
                             ? OtherIntraysHeaders.Users
                             : string.Empty;
                     var existing = OtherIntrays.FirstOrDefault(i => i.Heading == heading);

@@ -94,22 +94,22 @@ namespace LanteRex.ViewModels
         {
             // On servers without user in-tray support, every in-tray is shown under the Groups
             // heading.
-            if (intrayProfile.IntrayType != IntrayType.Group && FeatureCompatibility.SupportsUserIntrays(
+            if (intrayProfile.IntrayType != IntrayType.GroupIntray && FeatureCompatibility.SupportsUserIntrays(
                 _platformService.Settings.SessionInfo.ServerVersion))
             {
                 return intrayProfile.IntrayType;
             }
-            return IntrayType.Group;
+            return IntrayType.GroupIntray;
         }
 
         private void LoadIntrayData()
         {
             OtherIntrays = new ObservableCollection<OtherIntraysCollection>();
             // Groups come first so the Groups heading is added before Users.
-            var intrays = new List<IntrayProfile>(ItemsCollection.Where(i => i.IntrayType == IntrayType.Group && ShowIntray(i).Equals(true)).ToList());
+            var intrays = new List<IntrayProfile>(ItemsCollection.Where(i => i.IntrayType == IntrayType.GroupIntray && ShowIntray(i).Equals(true)).ToList());
             if (FeatureCompatibility.SupportsUserIntrays(_platformService.Settings.SessionInfo.ServerVersion))
             {
-                intrays.AddRange(ItemsCollection.Where(i => i.IntrayType == IntrayType.User && ShowIntray(i).Equals(true)));
+                intrays.AddRange(ItemsCollection.Where(i => i.IntrayType == IntrayType.UserIntray && ShowIntray(i).Equals(true)));
             }
 
             // For example, with 2 groups and 3 users where one user is the signed-in user, Groups
@@ -117,7 +117,7 @@ namespace LanteRex.ViewModels
             foreach (var intray in intrays.Where(i => IsMyIntray(i).Equals(false)))
             {
                 var intrayProfileType = GetIntrayType(intray);
-                var heading = intrayProfileType == IntrayType.Group ? OtherIntraysHeaders.Groups : intray.IntrayType == IntrayType.User ? OtherIntraysHeaders.Users : string.Empty;
+                var heading = intrayProfileType == IntrayType.GroupIntray ? OtherIntraysHeaders.Groups : intray.IntrayType == IntrayType.UserIntray ? OtherIntraysHeaders.Users : string.Empty;
                 var collection = OtherIntrays.FirstOrDefault(i => i.Heading == heading);
                 // This counts all in-trays of this type, including the signed-in user's own, which
                 // is never added.
@@ -208,7 +208,7 @@ namespace LanteRex.ViewModels
         private bool IsMyIntray(IntrayProfile intray)
         {
             var id = _platformService.Settings.SessionInfo.UserId;
-            return intray.Id == id && intray.IntrayType == IntrayType.User;
+            return intray.Id == id && intray.IntrayType == IntrayType.UserIntray;
         }
 
         public ICommand GetItems => new RelayCommand(async () =>

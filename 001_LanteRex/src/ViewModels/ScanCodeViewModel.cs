@@ -35,9 +35,9 @@ namespace LanteRex.ViewModels
             _platformService = SimpleIoc.Default.GetInstance<IPlatformService>();
             // Windows has no camera scanning here, so the scan instructions are blank and the
             // paste instructions are used instead.
-            FillInQrCodeText = _platformService.Platform == GoPlatform.Windows ? string.Empty :
+            FillInQrCodeText = _platformService.Platform == GoPlatform.WPF ? string.Empty :
             "Open LanteRex on your computer, choose LanteRex Go from the Home tab, and scan your QR code.";
-            FillInQrCodeTagLine = _platformService.Platform == GoPlatform.Windows ?
+            FillInQrCodeTagLine = _platformService.Platform == GoPlatform.WPF ?
             "Open LanteRex on your computer, choose LanteRex Go from the Home tab, then copy and paste the code in to the box below." :
             "Copy and paste the value of the QR code:";
         }
@@ -58,7 +58,7 @@ namespace LanteRex.ViewModels
             SubscribeScanAction?.Invoke();
 
             // Camera platforms stop here; Windows first tries to fetch the code automatically.
-            if (_platformService.Platform != GoPlatform.Windows)
+            if (_platformService.Platform != GoPlatform.WPF)
                 return;
 
             IsBusy = true;

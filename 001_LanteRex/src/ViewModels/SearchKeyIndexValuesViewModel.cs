@@ -11,6 +11,7 @@ using LanteRex.Core.Interfaces;
 using LanteRex.Core.Models;
 using LanteRex.Helpers;
 using LanteRex.Model;
+using LanteRex.MobileService.Shared.Request;
 using LanteRex.MobileService.Shared.Response;
 
 namespace LanteRex.ViewModels
@@ -122,7 +123,7 @@ namespace LanteRex.ViewModels
                     }
 
                     /*IF CACHED VALUES NOT FOUND LETS CONFIRM REST VALUES*/
-                    var request = new RecentIndexesRequestArgs
+                    var request = new GetRecentIndexesRequest
                     {
                         FolderId = selectedKeyIndex.CabinetId,
                         IndexNn = selectedKeyIndex.Index

@@ -14,7 +14,6 @@ using LanteRex.Core.Interfaces;
 using LanteRex.Core.Models;
 using LanteRex.Helpers;
 using LanteRex.Model;
-using LanteRex.MobileService.Shared.Enums;
 using LanteRex.MobileService.Shared.GoogleAnalytics.Classes;
 using LanteRex.MobileService.Shared.Model;
 using LanteRex.MobileService.Shared.Response;

@@ -108,8 +108,8 @@ namespace LanteRex.ViewModels
         {
             // Key-index mode allows many selections and the other modes allow exactly one, so
             // these flags decide how IsSelected is seeded below.
-            var isGroupSearchBy = CurrentPreference.PreferenceType == PreferenceTypes.GroupSearchBy;
-            var isKeyIndexes = CurrentPreference.PreferenceType == PreferenceTypes.KeyIndexes;
+            var isGroupSearchBy = CurrentPreference.PreferenceType == (int)PreferenceTypes.GroupSearchBy;
+            var isKeyIndexes = CurrentPreference.PreferenceType == (int)PreferenceTypes.KeyIndexes;
 
             using (var helper = new CommonFunctions(_platformService))
             {
@@ -145,7 +145,7 @@ namespace LanteRex.ViewModels
                                               : i.Index == 0);
             }
 
-            SelectIndexText = CurrentPreference.PreferenceType == PreferenceTypes.KeyIndexes
+            SelectIndexText = CurrentPreference.PreferenceType == (int)PreferenceTypes.KeyIndexes
                 ? "SELECT INDEXES"
                 : "SELECT INDEX";
         }
@@ -266,7 +266,7 @@ namespace LanteRex.ViewModels
                         CabinetName = CurrentPreference.CabinetName,
                         Index = i.Index,
                         CabinetId = CurrentPreference.CabinetId,
-                        PreferenceType = PreferenceTypes.KeyIndexes,
+                        PreferenceType = (int)PreferenceTypes.KeyIndexes,
                         IndexLabel = i.IndexLabel
                     }).ToList();
                 }
@@ -275,10 +275,10 @@ namespace LanteRex.ViewModels
             }
         }
 
-        public bool CurrentPreferenceTypeIsGroupSearchBy => CurrentPreference.PreferenceType == PreferenceTypes.GroupSearchBy;
+        public bool CurrentPreferenceTypeIsGroupSearchBy => CurrentPreference.PreferenceType == (int)PreferenceTypes.GroupSearchBy;
 
-        public bool CurrentPreferenceTypeIsKeyIndexes => CurrentPreference.PreferenceType == PreferenceTypes.KeyIndexes;
+        public bool CurrentPreferenceTypeIsKeyIndexes => CurrentPreference.PreferenceType == (int)PreferenceTypes.KeyIndexes;
 
-        public bool CurrentPreferenceTypeIsFileName => CurrentPreference.PreferenceType == PreferenceTypes.FileName;
+        public bool CurrentPreferenceTypeIsFileName => CurrentPreference.PreferenceType == (int)PreferenceTypes.FileName;
     }
 }

@@ -42,22 +42,22 @@ namespace LanteRex.ViewModels
                 new RecentsPage
                 {
                     IconImageSource =
-                        ImageSource.FromResource("LanteRex.Images.ClockIcon.png", null),
+                        ImageSource.FromResource("LanteRex.Images.ClockIcon.png", typeof(TabsViewModel)),
                     Title = "Recents"
                 },
                 new TasksPage()
                 {
-                    IconImageSource = ImageSource.FromResource("LanteRex.Images.MyTasksIcon.png",null),
+                    IconImageSource = ImageSource.FromResource("LanteRex.Images.MyTasksIcon.png", typeof(TabsViewModel)),
                     Title = "Tasks"
                 },
                 new FilesPage()
                 {
-                    IconImageSource = ImageSource.FromResource("LanteRex.Images.FilesIcon.png", null),
+                    IconImageSource = ImageSource.FromResource("LanteRex.Images.FilesIcon.png", typeof(TabsViewModel)),
                     Title = "Files"
                 },
                 new SettingsPage
                 {
-                    IconImageSource = ImageSource.FromResource("LanteRex.Images.CogIcon.png", null),
+                    IconImageSource = ImageSource.FromResource("LanteRex.Images.CogIcon.png", typeof(TabsViewModel)),
                     Title = "Settings"
                 }
             };

@@ -45,7 +45,7 @@ namespace LanteRex.ViewModels
             {
                 if (message == ActionMessages.OnlineMode || message == ActionMessages.OfflineMode)
                 {
-                    NoInternetAccess = message == ActionMessages.OnlineMode;
+                    NoInternetAccess = message == ActionMessages.OfflineMode;
                 }
             });
         }
@@ -122,7 +122,7 @@ namespace LanteRex.ViewModels
             using (var util = new CommonFunctions(_lanteRexService, _platformService))
             {
                 var response = await util.DisplayPromptMessage(taskAction);
-                if (response.Value == ShowTaskPromptResponse.No)
+                if (response.Value == ShowTaskPromptResponse.PromptMessageDeclineOrCancelled)
                 {
                     return PredefinedResults.Ok;
                 }

@@ -40,7 +40,7 @@ namespace LanteRex.ViewModels
             {
                 if (message == ActionMessages.OnlineMode || message == ActionMessages.OfflineMode)
                 {
-                    NoInternetAccess = message == ActionMessages.OnlineMode;
+                    NoInternetAccess = message == ActionMessages.OfflineMode;
                 }
             });
         }
@@ -217,7 +217,7 @@ namespace LanteRex.ViewModels
                     try
                     {
                         worker.IsSelected = currentWorker != null && worker.WorkerId == currentWorker.WorkerId && currentWorker.WorkerType == worker.WorkerType;
-                        var heading = ((TaskHelpers.TaskMemberType) worker.WorkerType) == TaskHelpers.TaskMemberType.Group ? "GROUPS" : ((TaskHelpers.TaskMemberType) worker.WorkerType) == TaskHelpers.TaskMemberType.User ? "USERS" : string.Empty;
+                        var heading = ((TaskMemberTypeEnum) worker.WorkerType) == TaskMemberTypeEnum.Group ? "GROUPS" : ((TaskMemberTypeEnum) worker.WorkerType) == TaskMemberTypeEnum.User ? "USERS" : string.Empty;
                         var collection = result.FirstOrDefault(i => i.Heading == heading);
                         if (collection == null)
                         {

@@ -13,6 +13,7 @@ using LanteRex.Core.Interfaces;
 using LanteRex.Core.Models;
 using LanteRex.Helpers;
 using LanteRex.Model;
+using LanteRex.MobileService.Shared.Request;
 
 namespace LanteRex.ViewModels
 {
@@ -126,7 +127,7 @@ namespace LanteRex.ViewModels
                 HasComments = false;
                 HasNoComments = false;
                 IsMaxCommentsReached = false;
-                var response = await utils.GetTaskInstanceCommentsAsync(new TaskInstanceCommentsRequestArgs
+                var response = await utils.GetTaskInstanceCommentsAsync(new GetTaskCommentsRequest
                 {
                     TaskProcessInstanceId = taskInfo.TaskProcessInstanceId
                 });
@@ -179,7 +180,7 @@ namespace LanteRex.ViewModels
                 IsBusy = true;
                 using (var utils = new CommonFunctions(_lanteRexService, _platformService))
                 {
-                    var response = await utils.GetMyTaskInstanceAsync(new MyTaskDetailsRequestArgs
+                    var response = await utils.GetMyTaskInstanceAsync(new GetTaskDetailsRequest
                     {
                         TaskInstanceId = SelectedTaskInfo.Id
                     });
@@ -199,7 +200,7 @@ namespace LanteRex.ViewModels
                         return new Result
                         {
                             Success = false,
-                            Status = StatusCode.ErrorFromHandler,
+                            Status = StatusCode.TaskInstanceHasError,
                             ErrorMessage = response.Value.ErrorMessage
                         };
                     }

@@ -9,9 +9,7 @@ using GalaSoft.MvvmLight.Views;
 using LanteRex.Core.Helpers;
 using LanteRex.Core.Interfaces;
 using LanteRex.Core.Models;
-using LanteRex.Core.TimerEvents;
 using LanteRex.Helpers;
-using LanteRex.Helpers.EventHandlers;
 using LanteRex.Model;
 using Xamarin.Forms;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using LanteRex.ViewModels.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -5,7 +5,7 @@ using GalaSoft.MvvmLight.Ioc;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using LanteRex.Utilities;
+using Page = Xamarin.Forms.Page;
 using LanteRex.ViewModels;
 
 namespace LanteRex.Views

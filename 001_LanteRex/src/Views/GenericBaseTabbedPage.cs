@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Page = Xamarin.Forms.Page;
+using TabbedPage = Xamarin.Forms.TabbedPage;
 
 namespace LanteRex.Views
 {

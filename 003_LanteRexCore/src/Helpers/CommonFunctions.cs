@@ -473,7 +473,7 @@ namespace LanteRex.Core.Helpers
             return await _lanteRexService.GetApiResponseAsync(apiModel);
         }
 
-        public async Task<Result<FileItem[]>> GetFilesResponse(IntrayProfile currentIntray)
+        public async Task<Result<FileItem[]>> GetFilesResponse(IntrayProfile currentIntray = null)
         {
             // A null intray means the recent documents page, which uses a different endpoint and
             // sends no intray arguments.

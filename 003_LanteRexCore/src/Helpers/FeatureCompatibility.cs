@@ -16,25 +16,25 @@ namespace LanteRex.Core.Helpers
             return supportedVersion.IsSupportedInVersion(serverVersionString);
         }
 
-        public static bool SupportsMyIntrays(string serverVersionString)
+        public static bool SupportsMyIntrays(this string serverVersionString)
         {
             SupportedVersion supportedVersion = new SupportedVersion("4.2.1.77");
             return supportedVersion.IsSupportedInVersion(serverVersionString);
         }
 
-        public static bool SupportsGroupIntrays(string serverVersionString)
+        public static bool SupportsGroupIntrays(this string serverVersionString)
         {
             SupportedVersion supportedVersion = new SupportedVersion("4.2.1.87");
             return supportedVersion.IsSupportedInVersion(serverVersionString);
         }
 
-        public static bool SupportsUserIntrays(string serverVersionString)
+        public static bool SupportsUserIntrays(this string serverVersionString)
         {
             SupportedVersion supportedVersion = new SupportedVersion("4.2.1.172");
             return supportedVersion.IsSupportedInVersion(serverVersionString);
         }
 
-        public static bool SupportsMoveToIntray(string serverVersionString)
+        public static bool SupportsMoveToIntray(this string serverVersionString)
         {
             SupportedVersion supportedVersion = new SupportedVersion("4.2.1.197");
             return supportedVersion.IsSupportedInVersion(serverVersionString);
@@ -64,7 +64,7 @@ namespace LanteRex.Core.Helpers
             return supportedVersion.IsSupportedInVersion(serverVersionString);
         }
 
-        public static bool SupportsAddingFiles(string serverVersionString)
+        public static bool SupportsAddingFiles(this string serverVersionString)
         {
             SupportedVersion supportedVersion = new SupportedVersion("4.4.1.238");
             return supportedVersion.IsSupportedInVersion(serverVersionString);

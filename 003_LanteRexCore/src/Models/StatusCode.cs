@@ -26,6 +26,8 @@ namespace LanteRex.Core.Models
         FailureConnectingToS3,
         FailedAntiVirusCheck,
         FailedToAddToIntray,
-        FailedToAddToTimedOut
+        FailedToAddToTimedOut,
+        DocumentAlreadyExists,
+        UserNotSelected
     }
 }

@@ -1,0 +1,10 @@
+using LanteRex.Core.Constants;
+
+namespace LanteRex.Core.Models.Contracts
+{
+    public interface IAppSettings
+    {
+        CloudStorageLocationStruct CloudStorageLocation { get; set; }
+        bool IsClientSettingsLoaded { get; set; }
+    }
+}
