@@ -2,6 +2,9 @@ using Android.Support.Design.Widget;
 using Android.Views;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("LanteRex.Go")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(LanteRex.Droid.NoShiftEffect), "NoShiftEffect")]
+
 namespace LanteRex.Droid
 {
     public class NoShiftEffect : PlatformEffect

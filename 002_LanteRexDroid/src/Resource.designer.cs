@@ -1,11 +1,33 @@
 using System.CodeDom.Compiler;
 using Android.Runtime;
 
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("LanteRex.Droid.Resource", IsApplication=true)]
+
 // ReSharper disable once CheckNamespace
 namespace LanteRex.Droid
 {
 	public partial class Resource
 	{
+		public partial class Drawable
+		{
+			// aapt resource value: 0x7f020000
+			public const int CheckIcon = 2130837504;
+
+			// aapt resource value: 0x7f020001
+			public const int Chevron = 2130837505;
+
+			// aapt resource value: 0x7f020002
+			public const int ic_close_clear_cancel_gray_24dp = 2130837506;
+
+			static Drawable()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Drawable()
+			{
+			}
+		}
 		public partial class Styleable
 		{
 			static Styleable()

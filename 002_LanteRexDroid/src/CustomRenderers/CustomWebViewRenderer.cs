@@ -8,6 +8,7 @@ using Android.Support.V4.Content;
 using Android.Webkit;
 using GalaSoft.MvvmLight.Ioc;
 using Java.IO;
+using LanteRex;
 using LanteRex.Core.Helpers;
 using LanteRex.Core.Interfaces;
 using LanteRex.Droid;
