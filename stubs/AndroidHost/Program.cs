@@ -1,0 +1,18 @@
+// The host's part of the stand-in Android device: like Android, it makes the app's launcher activity
+// and runs its OnCreate on the UI thread, then shows the app on the plain-text screen (stdin and
+// stdout) until quit or the end of input. The device's folder comes from LANTEREX_DEVICE_DIR.
+using System;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.OS;
+using Xamarin.Forms.Platform.Android;
+
+Looper.PrepareMainLooper();
+new Handler(Looper.MainLooper).Post(() =>
+{
+    var launcher = Assembly.Load("LanteRex.Droid").GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+    new Instrumentation().CallActivityOnCreate((Activity)Activator.CreateInstance(launcher), null);
+    TextScreen.Start(Console.In, Console.Out);
+});
+Looper.Loop();
