@@ -77,7 +77,7 @@ namespace LanteRex
         /// The flag drops a result that arrives while another is being handled; it is cleared right
         /// after posting to the main thread, so it only guards this synchronous section.
         /// </summary>
-        private void OnScanResult (Result result) {
+        private void OnScanResult (ZXing.Result result) {
             if (_isScanning) {
                 return;
             }

@@ -468,7 +468,7 @@ namespace LanteRex.ViewModels
                 Icon = SelectedFile.Icon;
                 DocumentName = SelectedFile.NameRow;
                 ProgressReport = SelectedFile.FileSize.BytesToString();
-                IsFileTypeSupported = _platformService.IsRenderedInWebViewer(SelectedFile);
+                IsFileTypeSupported = IsEmail || _platformService.IsRenderedInWebViewer(SelectedFile);
 
                 var isAvailable = _lanteRexService.CheckInternetAccess();
                 NoInternetAccess = !isAvailable.Success;

@@ -49,6 +49,10 @@ namespace LanteRex.ViewModels
 
         public string SourceDimension { get; set; }
 
+        public bool IsRefreshing { get; set; }
+
+        public string FooterText => $"{Files?.Count ?? 0} {(Files?.Count == 1 ? "attachment" : "attachments")}";
+
         private List<FileItem> _files;
         public List<FileItem> Files
         {
@@ -57,6 +61,7 @@ namespace LanteRex.ViewModels
             {
                 _files = value;
                 RaisePropertyChanged(() => Files);
+                RaisePropertyChanged(() => FooterText);
             }
         }
 

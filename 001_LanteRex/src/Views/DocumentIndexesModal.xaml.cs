@@ -26,6 +26,13 @@ namespace LanteRex.Views
 			Value
 		}
 
+		public DocumentIndexesModal()
+		{
+			InitializeComponent();
+			_platformService = SimpleIoc.Default.GetInstance<IPlatformService>();
+			ViewModel.DrawIndexesTable = DrawIndexesTable;
+		}
+
 		public DocumentIndexesModal(DocumentIndexesRequest request) : this()
 		{
 			_documentIndexesRequest = request;
