@@ -1,6 +1,5 @@
 using System;
 using LanteRex.Core.Models;
-using LanteRex.Helper;
 using LanteRex.ViewModels;
 using LanteRex.Views;
 using Xamarin.Forms;
@@ -24,7 +23,7 @@ namespace LanteRex
         public NewTaskFormPage(TaskAction selectedAction) : this()
         {
             Title = selectedAction.Name;
-            BindingContext?.OnTaskToCompleteSelected(selectedAction).HandleResult();
+            ViewModel?.OnTaskToCompleteSelected(selectedAction).HandleResult();
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using LanteRex.Core.Models;
-using LanteRex.Helper;
 using LanteRex.ViewModels;
 using LanteRex.Views;
 using Xamarin.Forms;
@@ -21,7 +20,7 @@ namespace LanteRex
         public SelectTaskReasonPage(TaskAction selectedAction) : this()
         {
             if (BindingContext != null)
-                this.BindingContext.TaskToComplete = selectedAction;
+                this.ViewModel.TaskToComplete = selectedAction;
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using LanteRex.Core.Models;
-using LanteRex.Helper;
 using LanteRex.MobileService.Shared.Response;
 using LanteRex.ViewModels;
 using LanteRex.Views;
@@ -24,7 +23,7 @@ namespace LanteRex
         public TaskActionsPage(TaskAction[] actions) : this()
         {
             Title = "Action";
-            BindingContext?.SetTaskActions(actions).HandleResult();
+            ViewModel?.SetTaskActions(actions).HandleResult();
         }
     }
 }

@@ -21,7 +21,7 @@ namespace LanteRex
             Title = string.Empty;
 
             if (BindingContext != null)
-                this.BindingContext.SelectedTaskInfo = taskInfo;
+                this.ViewModel.SelectedTaskInfo = taskInfo;
         }
     }
 }

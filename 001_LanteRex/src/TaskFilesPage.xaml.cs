@@ -25,7 +25,7 @@ namespace LanteRex
             {
                 // A missing file list becomes an empty collection, so the screen's list shows
                 // nothing rather than null.
-                BindingContext.Files = new ObservableCollection<FileItem>(taskInstance.FileItems ?? new List<FileItem>());
+                ViewModel.Files = new ObservableCollection<FileItem>(taskInstance.FileItems ?? new List<FileItem>());
             }
         }
     }
