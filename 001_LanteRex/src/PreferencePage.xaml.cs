@@ -11,8 +11,8 @@ namespace LanteRex
 		{
 			InitializeComponent();
 			NavigationPage.SetBackButtonTitle(this, string.Empty);
-			// Any type other than GroupSearchBy or DocumentName gets the "Key Indexes" title.
-			Title = preferenceType == GroupSearchBy ? "Group Search By" : preferenceType == DocumentName ? "File Name" : "Key Indexes";
+			// Any type other than GroupSearchBy or FileName gets the "Key Indexes" title.
+			Title = preferenceType == GroupSearchBy ? "Group Search By" : preferenceType == FileName ? "File Name" : "Key Indexes";
 			// The title is set even without a binding context; only the view model assignment is
 			// skipped.
 			if (BindingContext == null) return;

@@ -20,7 +20,7 @@ namespace LanteRex
             // BindingContext may be null if the view model was not created; the preference is then
             // dropped.
             if (BindingContext != null)
-                this.BindingContext.CurrentPreference = currentPreference;
+                ViewModel.CurrentPreference = currentPreference;
         }
     }
 }
