@@ -48,7 +48,7 @@ namespace LanteRex
             navigationService.Configure(ViewModelLocator.ScanCodePageKey, typeof(ScanCodePage));
             navigationService.Configure(ViewModelLocator.TabsPageKey, typeof(TabsPage));
             navigationService.Configure(ViewModelLocator.RecentsPageKey, typeof(RecentsPage));
-            navigationService.Configure(ViewModelLocator.MyIntrayPageKey, typeof(TasksPage));
+            navigationService.Configure(ViewModelLocator.MyTasksPageKey, typeof(TasksPage));
             navigationService.Configure(ViewModelLocator.TasksDetailsPageKey, typeof(TaskDetailsPage));
             navigationService.Configure(ViewModelLocator.TaskActionsPageKey, typeof(TaskActionsPage));
             navigationService.Configure(ViewModelLocator.NewTaskFormPage, typeof(NewTaskFormPage));
