@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.IO;
+using LanteRex.Core.Helpers;
 using LanteRex.Core.Interfaces;
 using LanteRex.Core.Models;
 using LanteRex.Core.Services;
@@ -42,7 +43,21 @@ namespace LanteRex.Tests
         public string IdentityPoolId { get; set; } = string.Empty;
         public string ApiGatewayUrl { get; set; } = string.Empty;
         public void ClearSettings() { }
-        public void SaveCredentials() { }
+
+        /// <summary>Like the app's settings, the credentials read back encrypted once saved.</summary>
+        public void SaveCredentials()
+        {
+            AccessToken = AccessToken.ToEncrypted();
+            MobileUserName = MobileUserName.ToEncrypted();
+            Password = Password.ToEncrypted();
+            RefreshToken = RefreshToken.ToEncrypted();
+            IdToken = IdToken.ToEncrypted();
+            CognitoUserPoolId = CognitoUserPoolId.ToEncrypted();
+            CognitoUserPoolClientId = CognitoUserPoolClientId.ToEncrypted();
+            IdentityPoolId = IdentityPoolId.ToEncrypted();
+            ApiGatewayUrl = ApiGatewayUrl.ToEncrypted();
+        }
+
         public void SaveOtherSettings() { }
     }
 }
