@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Xunit.Sdk;
+
+namespace LanteRex.Tests
+{
+    /// <summary>
+    /// The app on the stand-in Android device: the built AndroidHost as a child process over a device
+    /// folder (fresh unless given), driven through its text screen.
+    /// </summary>
+    public sealed class AndroidDevice : IDisposable
+    {
+        private static readonly string Host = typeof(AndroidDevice).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+            .Single(a => a.Key == "AndroidHost").Value;
+
+        private readonly Process _process;
+        private readonly StringBuilder _screen = new StringBuilder();
+        private int _seen;
+
+        /// <param name="serviceUrl">The stand-in service the app signs in to and downloads from, if any.</param>
+        public AndroidDevice(string serviceUrl = null, string deviceFolder = null)
+        {
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.GetFullPath(Host)}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            start.Environment["LANTEREX_DEVICE_DIR"] = deviceFolder ?? Path.Combine(Path.GetTempPath(), "lanterex-tests", Path.GetRandomFileName());
+            start.Environment["HTTPS_PROXY"] = "http://127.0.0.1:9";
+            start.Environment["NO_PROXY"] = "127.0.0.1,localhost";
+            foreach (var name in new[] { "S3", "COGNITO_IDENTITY_PROVIDER", "COGNITO_IDENTITY" })
+                start.Environment["AWS_ENDPOINT_URL_" + name] = serviceUrl ?? "http://127.0.0.1:9";
+            _process = Process.Start(start);
+            _process.OutputDataReceived += (s, e) => { lock (_screen) _screen.AppendLine(e.Data); };
+            _process.ErrorDataReceived += (s, e) => { lock (_screen) _screen.AppendLine(e.Data); };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+        }
+
+        public void Send(string command) => _process.StandardInput.WriteLine(command);
+
+        /// <summary>Waits (generously) until the screen prints the text after what earlier waits found.</summary>
+        public void WaitFor(string text)
+        {
+            var deadline = DateTime.UtcNow.AddMinutes(2);
+            while (true)
+            {
+                lock (_screen)
+                {
+                    var found = _screen.ToString().IndexOf(text, _seen, StringComparison.Ordinal);
+                    if (found >= 0)
+                    {
+                        _seen = found + text.Length;
+                        return;
+                    }
+                    if (_process.HasExited || DateTime.UtcNow > deadline)
+                        throw new XunitException($"The screen did not show \"{text}\"; it printed:\n{_screen}");
+                }
+                Thread.Sleep(100);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+                Send("quit");
+            if (!_process.WaitForExit(30000))
+                _process.Kill(true);
+            _process.Dispose();
+        }
+    }
+}
