@@ -61,9 +61,9 @@ namespace Android.Content
         /// <summary>The app's private files folder, created on first use.</summary>
         public Java.IO.File FilesDir => new Java.IO.File(Directory.CreateDirectory(Path.Combine(DeviceFolder, "files")).FullName);
 
-        /// <summary>Hands the intent to another app; the device prints what it opened.</summary>
+        /// <summary>Hands the intent to another app; the device's screen shows what it opened.</summary>
         public void StartActivity(Intent intent) =>
-            Console.WriteLine($"opened in another app: {intent.Data}" + (intent.Type == null ? "" : $" ({intent.Type})"));
+            Xamarin.Forms.Platform.Android.TextScreen.Print($"opened in another app: {intent.Data}" + (intent.Type == null ? "" : $" ({intent.Type})"));
     }
 
     [Flags]

@@ -192,7 +192,7 @@ namespace Xamarin.Forms.Platform.Android
             Current.Refresh();
         }
 
-        /// <summary>Brings the shown pages up to date with the app's navigation.</summary>
+        /// <summary>Brings the shown pages up to date with the app's navigation and readies their elements.</summary>
         internal void Refresh()
         {
             var chain = new List<Page>();
@@ -207,13 +207,15 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var page in left)
                 page.SendDisappearing();
             var shown = chain.Skip(kept).ToList();
-            foreach (var page in shown)
+            // Hidden elements have their native views too, as on Android.
+            foreach (var element in chain.Take(1).Concat(chain.FirstOrDefault()?.Descendants() ?? Enumerable.Empty<Element>()))
             {
-                foreach (var element in new[] { page }.Concat(page.Descendants().OfType<VisualElement>()))
-                    element.IsPlatformEnabled = true;
-                NativeView(page);
-                page.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
+                if (element is VisualElement visual)
+                    visual.IsPlatformEnabled = true;
+                NativeView(element);
             }
+            foreach (var page in shown)
+                page.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
             foreach (var page in shown)
                 page.SendAppearing();
         }
@@ -228,7 +230,7 @@ namespace Xamarin.Forms.Platform.Android
                 _application.NavigationProxy.PopModalAsync();
                 return;
             }
-            Console.WriteLine("(the app closed)");
+            TextScreen.Print("(the app closed)");
             Device.PlatformServices.QuitApplication();
         }
 

@@ -56,6 +56,14 @@ namespace Xamarin.Forms.Platform.Android
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>Prints what the device shows outside the app's pages.</summary>
+        internal static void Print(string line)
+        {
+            var output = _output ?? Console.Out;
+            output.WriteLine(line);
+            output.Flush();
+        }
+
         private static void Draw()
         {
             if (Platform.Current == null)
@@ -308,7 +316,7 @@ namespace Xamarin.Forms.Platform.Android
                     screen.Fields.Add((string.IsNullOrEmpty(placeholder) ? screen.Label : placeholder, input));
                     break;
                 case Picker picker:
-                    Show($"{{{picker.Title}: {picker.SelectedItem} | {string.Join(", ", picker.Items)}}}");
+                    Show($"{{{picker.Title}: {(picker.SelectedIndex < 0 ? "" : picker.Items[picker.SelectedIndex])} | {string.Join(", ", picker.Items)}}}");
                     screen.Fields.Add((string.IsNullOrEmpty(picker.Title) ? screen.Label : picker.Title, picker));
                     break;
                 case DatePicker datePicker:
@@ -317,6 +325,10 @@ namespace Xamarin.Forms.Platform.Android
                     break;
                 case Switch toggle:
                     Show(toggle.IsToggled ? "[on]" : "[off]", screen.Label, () => toggle.IsToggled = !toggle.IsToggled);
+                    break;
+                case Image image when image.Source is FileImageSource file && image.IsSet(VisualElement.IsVisibleProperty):
+                    // Images are decoration, except those the page shows and hides, such as a check mark.
+                    Show($"({Path.GetFileNameWithoutExtension(file.File)})");
                     break;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
@@ -338,7 +350,10 @@ namespace Xamarin.Forms.Platform.Android
                 Walk(child, screen, tap, row);
         }
 
-        /// <summary>A list's header, rows built from its item template (under their group headings), and footer.</summary>
+        /// <summary>
+        /// A list's header, rows built from its item template (under their group headings; the
+        /// selected row marked "*"), and footer.
+        /// </summary>
         private static void WalkList(ListView list, Screen screen)
         {
             if (list.IsPullToRefreshEnabled && list.RefreshAllowed)
@@ -356,7 +371,7 @@ namespace Xamarin.Forms.Platform.Android
                 for (var index = 0; index < cells.Count; index++)
                 {
                     var (g, i, cell) = (group, index, cells[index]);
-                    WalkCell(cell, screen, "> ", () =>
+                    WalkCell(cell, screen, cell.BindingContext != null && cell.BindingContext == list.SelectedItem ? "* " : "> ", () =>
                     {
                         if (list.IsGroupingEnabled)
                             list.NotifyRowTapped(g, i, cell);

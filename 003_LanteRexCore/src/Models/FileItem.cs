@@ -24,8 +24,13 @@ namespace LanteRex.Core.Models
         public string OriginalFileName { get; set; }
         public Dictionary<string, string> Indices { get; set; } = new Dictionary<string, string>();
 
-        /// <summary>The display name: the value of the cabinet's File Name preference.</summary>
-        public string NameRow { get; set; }
+        private string _nameRow;
+
+        /// <summary>
+        /// The display name: the value of the cabinet's File Name preference, else the file's own
+        /// name (an e-mail's attachment has only that).
+        /// </summary>
+        public string NameRow { get => _nameRow ?? OriginalFileName; set => _nameRow = value; }
 
         /// <summary>
         /// 0 is the document itself; 1 and up number the attachments of an e-mail, saved under
