@@ -76,12 +76,12 @@ namespace LanteRex.Core.Helpers
         private static string IndexValue(FileItem file, int? index) =>
             index.HasValue && file.Indices.TryGetValue($"Index{index:00}", out var value) ? value : null;
 
-        /// <summary>Each cabinet names its documents by the original file name until the user picks an index.</summary>
+        /// <summary>Each cabinet names its documents by the service's display value until the user picks an index.</summary>
         public static void LoadPreferredIndexes()
         {
             var settings = PlatformService.Settings;
             settings.FileNamePreferences = DefaultsPerCabinet(settings, settings.FileNamePreferences, PreferenceTypes.FileName,
-                NonIndexPreferences.OriginalFileNameIndexNumber, NonIndexPreferences.OriginalFileNameDisplayName);
+                NonIndexPreferences.NoneIndexNumber, NonIndexPreferences.NoneDisplayName);
         }
 
         public static void LoadGroupSearchByPreferredIndexes()
