@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using LanteRex.MobileService;
 using Xunit.Sdk;
 
 namespace LanteRex.Tests
@@ -31,7 +33,7 @@ namespace LanteRex.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
-            start.Environment["LANTEREX_DEVICE_DIR"] = deviceFolder ?? Path.Combine(Path.GetTempPath(), "lanterex-tests", Path.GetRandomFileName());
+            start.Environment["LANTEREX_DEVICE_DIR"] = deviceFolder ?? NewFolder();
             start.Environment["HTTPS_PROXY"] = "http://127.0.0.1:9";
             start.Environment["NO_PROXY"] = "127.0.0.1,localhost";
             foreach (var name in new[] { "S3", "COGNITO_IDENTITY_PROVIDER", "COGNITO_IDENTITY" })
@@ -41,6 +43,20 @@ namespace LanteRex.Tests
             _process.ErrorDataReceived += (s, e) => { lock (_screen) _screen.AppendLine(e.Data); };
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
+        }
+
+        public static string NewFolder() => Path.Combine(Path.GetTempPath(), "lanterex-tests", Path.GetRandomFileName());
+
+        /// <summary>The app paired by the camera with a fresh code of the service, showing the Recents tab.</summary>
+        public static async Task<AndroidDevice> PairedAsync(CabinetService service, string deviceFolder = null)
+        {
+            var device = new AndroidDevice(service.BaseUrl, deviceFolder);
+            device.WaitFor("[Get Started]");
+            device.Send("tap Get Started");
+            device.WaitFor("[camera]");
+            device.Send("scan " + await service.NewPairingAsync());
+            device.WaitFor("== Recents ==");
+            return device;
         }
 
         public void Send(string command) => _process.StandardInput.WriteLine(command);

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Threading.Tasks;
 using LanteRex.MobileService;
 using Xunit;
@@ -21,16 +20,10 @@ namespace LanteRex.Tests
         [Fact]
         public async Task ASecondStartSignsInWithTheSettingsTheFirstSaved()
         {
-            await using var service = await CabinetService.StartAsync(0, Path.Combine(Path.GetTempPath(), "lanterex-tests", Path.GetRandomFileName()));
-            var deviceFolder = Path.Combine(Path.GetTempPath(), "lanterex-tests", Path.GetRandomFileName());
-            using (var device = new AndroidDevice(service.BaseUrl, deviceFolder))
-            {
-                device.WaitFor("[Get Started]");
-                device.Send("tap Get Started");
-                device.WaitFor("[camera]");
-                device.Send("scan " + await service.NewPairingAsync());
+            await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
+            var deviceFolder = AndroidDevice.NewFolder();
+            using (var device = await AndroidDevice.PairedAsync(service, deviceFolder))
                 device.WaitFor("files viewed");
-            }
 
             using (var device = new AndroidDevice(service.BaseUrl, deviceFolder))
                 device.WaitFor("files viewed");
