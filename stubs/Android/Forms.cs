@@ -158,7 +158,7 @@ namespace Xamarin.Forms.Platform.Android
     /// The platform under the shown app: keeps the chain of current pages (top modal or main page,
     /// then each container's current page), raises Disappearing and Appearing as it changes, readies
     /// shown pages (platform-enabled, laid out on a phone-sized screen), holds the alerts waiting for
-    /// an answer and gives elements their native views.
+    /// an answer, gives elements their native views and moves the focus between input views.
     /// </summary>
     internal sealed class Platform
     {
@@ -167,6 +167,7 @@ namespace Xamarin.Forms.Platform.Android
         private readonly Activity _activity;
         private readonly Application _application;
         private readonly ConditionalWeakTable<Element, AView> _natives = new ConditionalWeakTable<Element, AView>();
+        private VisualElement _focused;
 
         private Platform(Activity activity, Application application)
         {
@@ -248,11 +249,23 @@ namespace Xamarin.Forms.Platform.Android
             else if (element is TabbedPage || element.Effects.Count > 0)
                 native = new ElementContainer(_activity, element is TabbedPage);
             _natives.Add(element, native);
+            if (element is InputView input)
+                ((IVisualElementController)input).FocusChangeRequested += OnFocusChangeRequested;
             if (native is IVisualElementRenderer renderer)
                 renderer.SetElement((VisualElement)element);
             else if (native is ElementContainer container)
                 element.EffectControlProvider = container;
             return native;
+        }
+
+        /// <summary>Focus as Android gives it: one input view holds it at a time.</summary>
+        private void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (e.Focus && _focused != null && _focused != sender)
+                ((IElementController)_focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            _focused = e.Focus ? (VisualElement)sender : null;
+            ((IElementController)sender).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+            e.Result = true;
         }
     }
 

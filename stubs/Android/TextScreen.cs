@@ -120,6 +120,7 @@ namespace Xamarin.Forms.Platform.Android
             var (field, text) = Field(screen, argument);
             if (!(field is InputView input))
                 return false;
+            input.Focus();
             input.Text = text;
             return true;
         }
@@ -129,7 +130,10 @@ namespace Xamarin.Forms.Platform.Android
             var field = argument.Length == 0 ? Field(screen, argument).View : Find(screen.Fields, argument);
             switch (field)
             {
-                case SearchBar searchBar: ((ISearchBarController)searchBar).OnSearchButtonPressed(); return true;
+                case SearchBar searchBar:
+                    ((ISearchBarController)searchBar).OnSearchButtonPressed();
+                    searchBar.Unfocus();
+                    return true;
                 case Entry entry: ((IEntryController)entry).SendCompleted(); return true;
                 case Editor editor: editor.SendCompleted(); return true;
                 default: return false;
@@ -329,6 +333,9 @@ namespace Xamarin.Forms.Platform.Android
                 case Image image when image.Source is FileImageSource file && image.IsSet(VisualElement.IsVisibleProperty):
                     // Images are decoration, except those the page shows and hides, such as a check mark.
                     Show($"({Path.GetFileNameWithoutExtension(file.File)})");
+                    break;
+                case ProgressBar bar:
+                    Show($"(progress {bar.Progress:0%})");
                     break;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
