@@ -54,7 +54,7 @@ namespace LanteRex.MobileService
                     return args.GetValue("taskInstanceId", StringComparison.OrdinalIgnoreCase) == null
                         ? Tasks(user) : (object)TaskDetails(args.ToObject<GetTaskDetailsRequest>().TaskInstanceId, user);
                 case "GET TASKCOMMENTS": return Comments(args.ToObject<GetTaskCommentsRequest>().TaskProcessInstanceId);
-                case "GET UPLOADSTATUS": return UploadStatus(args.ToObject<DocumentUploadStatusRequest>().UploadId, user);
+                case "GET UPLOADSTATUS": return UploadStatus(args.ToObject<DocumentUploadStatusRequest>().UploadId, caller);
                 case "PUT DEVICEINFO":
                     Devices[caller.MobileUser] = args.ToObject<PutDeviceInfoRequest>();
                     return new ApiResponseResult { Success = true };
@@ -185,15 +185,19 @@ namespace LanteRex.MobileService
             return new { s3KeyPrefix = upload.Prefix, s3BucketName = ObjectStore.UploadsBucket, uploadId = id };
         }
 
-        /// <summary>Ingests the uploaded object into the intray its tag names, once; later calls answer the same.</summary>
-        private DocumentUploadResponse UploadStatus(string uploadId, Person user)
+        /// <summary>
+        /// Ingests the uploaded object into the intray its tag names, once, when its cognitoUserId tag names
+        /// the caller's mobile user; later calls answer the same.
+        /// </summary>
+        private DocumentUploadResponse UploadStatus(string uploadId, Caller caller)
         {
+            var user = caller.User;
             var reply = new DocumentUploadResponse { UploadId = uploadId };
             if (uploadId == null || !Uploads.TryGetValue(uploadId, out var upload) || upload.UserId != user.Id) return reply;
             if (upload.FileId == 0)
             {
                 var (key, stored) = _store.First(ObjectStore.UploadsBucket, upload.Prefix);
-                if (stored == null) return reply;
+                if (stored == null || stored.Tags.GetValueOrDefault("cognitoUserId") != caller.MobileUser) return reply;
                 var intray = Intrays.FirstOrDefault(i => stored.Tags.TryGetValue("intray", out var folder) && folder == i.FolderId.ToString());
                 if (intray == null || !intray.Contributors.Contains(user.Id))
                 {
