@@ -37,7 +37,7 @@ namespace LanteRex.MobileService
             UserId = user.Id, SiteId = 1, IsTasksLicensed = 1
         };
 
-        /// <summary>The reply payload of "METHOD ROUTE", or null for a route the service does not have.</summary>
+        /// <summary>The reply payload of "METHOD ROUTE", or null for a route the service does not have or a call it refuses.</summary>
         public object Handle(string call, JObject args, Caller caller)
         {
             var user = caller.User;
@@ -178,8 +178,10 @@ namespace LanteRex.MobileService
             return new ApiResponseResult { Success = true };
         }
 
+        /// <summary>An upload slot, refused (no reply) to a caller who may add to no intray.</summary>
         private object NewUpload(Caller caller)
         {
+            if (!Intrays.Any(i => i.Contributors.Contains(caller.User.Id))) return null;
             var id = Guid.NewGuid().ToString("N");
             var upload = Uploads[id] = new Upload { UserId = caller.User.Id, Prefix = $"{caller.IdentityId}/{id}/" };
             return new { s3KeyPrefix = upload.Prefix, s3BucketName = ObjectStore.UploadsBucket, uploadId = id };

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using LanteRex.Core.Models;
 using LanteRex.MobileService;
 using Xunit;
 
@@ -51,7 +52,7 @@ namespace LanteRex.Tests
         }
 
         [Fact]
-        public async Task AnIntrayTheUserCannotAddToIsUnavailable()
+        public async Task AnIntrayTheUserCannotAddToIsUnavailableAndARefusedUploadSlotSaysSo()
         {
             await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
             using var device = await AndroidDevice.PairedAsync(service);
@@ -64,7 +65,13 @@ namespace LanteRex.Tests
             Step(device, "tap Upload", "The selected Intray is unavailable.");
 
             lock (service.Data)
+            {
                 Assert.DoesNotContain(service.Data.Documents, d => d.OriginalFileName == "timesheet.txt");
+                foreach (var intray in service.Data.Intrays)
+                    intray.Contributors = new int[0];
+            }
+            device.Send("answer OK");
+            Step(device, "tap Upload", ResultMessage.FailedToConnect);
         }
 
         private static string NewFile(string name, long size)
