@@ -61,9 +61,12 @@ namespace Android.Content
         /// <summary>The app's private files folder, created on first use.</summary>
         public Java.IO.File FilesDir => new Java.IO.File(Directory.CreateDirectory(Path.Combine(DeviceFolder, "files")).FullName);
 
-        /// <summary>Hands the intent to another app; the device's screen shows what it opened.</summary>
-        public void StartActivity(Intent intent) =>
+        /// <summary>Hands the intent to another app; the device's screen shows what it opened, and the user comes straight back.</summary>
+        public void StartActivity(Intent intent)
+        {
             Xamarin.Forms.Platform.Android.TextScreen.Print($"opened in another app: {intent.Data}" + (intent.Type == null ? "" : $" ({intent.Type})"));
+            Xamarin.Forms.Platform.Android.Platform.Current?.PauseAndResume();
+        }
     }
 
     [Flags]

@@ -220,6 +220,13 @@ namespace Xamarin.Forms.Platform.Android
                 page.SendAppearing();
         }
 
+        /// <summary>Another app covers this one and is left: as on Android, the current page disappears, then appears again.</summary>
+        internal void PauseAndResume() => Device.BeginInvokeOnMainThread(() =>
+        {
+            Shown.FirstOrDefault()?.SendDisappearing();
+            Shown.FirstOrDefault()?.SendAppearing();
+        });
+
         /// <summary>Hardware back: the page may handle it, else the top modal closes, else the app closes.</summary>
         internal void BackPressed()
         {
