@@ -39,6 +39,7 @@ namespace Xamarin.Forms.Platform.Android
                 _fileAsked = new TaskCompletionSource<string>();
                 return _fileAsked.Task;
             };
+            Xamarin.Essentials.Share.Sheet = path => Print($"share sheet: {path}");
             Device.StartTimer(TimeSpan.FromMilliseconds(100), () =>
             {
                 Draw();

@@ -1,8 +1,7 @@
 // Device stand-in for Xamarin.Essentials (the served netstandard build throws for each device call):
-// the stand-in phone's description, a portrait display, and a share sheet that records and prints
-// what it is given.
+// the stand-in phone's description, a portrait display, and a share sheet that shows what it is
+// given.
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -78,13 +77,12 @@ namespace Xamarin.Essentials
 
     public static class Share
     {
-        /// <summary>The paths handed to the share sheet, in order.</summary>
-        public static List<string> Shared { get; } = new List<string>();
+        /// <summary>The device's share sheet, shown the path it is given; without one, the path goes to the device log.</summary>
+        public static Action<string> Sheet { get; set; }
 
         public static Task RequestAsync(ShareFileRequest request)
         {
-            Shared.Add(request.File.FullPath);
-            Console.WriteLine($"[share] {request.File.FullPath}");
+            (Sheet ?? (path => Console.WriteLine($"[share] {path}")))(request.File.FullPath);
             return Task.CompletedTask;
         }
     }
