@@ -61,19 +61,24 @@ namespace LanteRex.Tests
 
         public void Send(string command) => _process.StandardInput.WriteLine(command);
 
-        /// <summary>Waits (generously) until the screen prints the text after what earlier waits found.</summary>
-        public void WaitFor(string text)
+        /// <summary>
+        /// Waits (generously) until the screen prints the text after what earlier waits found; returns
+        /// what it printed from there up to the text.
+        /// </summary>
+        public string WaitFor(string text)
         {
             var deadline = DateTime.UtcNow.AddMinutes(2);
             while (true)
             {
                 lock (_screen)
                 {
-                    var found = _screen.ToString().IndexOf(text, _seen, StringComparison.Ordinal);
+                    var printed = _screen.ToString();
+                    var found = printed.IndexOf(text, _seen, StringComparison.Ordinal);
                     if (found >= 0)
                     {
+                        var from = _seen;
                         _seen = found + text.Length;
-                        return;
+                        return printed.Substring(from, _seen - from);
                     }
                     if (_process.HasExited || DateTime.UtcNow > deadline)
                         throw new XunitException($"The screen did not show \"{text}\"; it printed:\n{_screen}");
