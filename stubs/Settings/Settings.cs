@@ -51,7 +51,12 @@ namespace Plugin.Settings
                 change(values);
                 var path = FilePath(fileName);
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, JsonConvert.SerializeObject(values));
+                // Written aside and moved in, so a reader never sees a half-written file.
+                File.WriteAllText(path + ".new", JsonConvert.SerializeObject(values));
+                if (File.Exists(path))
+                    File.Replace(path + ".new", path, null);
+                else
+                    File.Move(path + ".new", path);
                 return true;
             }
         }
