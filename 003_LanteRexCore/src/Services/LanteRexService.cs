@@ -820,7 +820,8 @@ namespace LanteRex.Core.Services
         return new Result<ResponseModel>
         {
           Success = false,
-          Status = loginResult.Status
+          Status = loginResult.Status,
+          ErrorMessage = loginResult.ErrorMessage
         };
 
 
