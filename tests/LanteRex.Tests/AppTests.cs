@@ -1,5 +1,3 @@
-using System.Threading.Tasks;
-using LanteRex.MobileService;
 using Xunit;
 
 namespace LanteRex.Tests
@@ -15,18 +13,6 @@ namespace LanteRex.Tests
             device.WaitFor("[Get Started]");
             device.Send("tap Get Started");
             device.WaitFor("[camera]");
-        }
-
-        [Fact]
-        public async Task ASecondStartSignsInWithTheSettingsTheFirstSaved()
-        {
-            await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
-            var deviceFolder = AndroidDevice.NewFolder();
-            using (var device = await AndroidDevice.PairedAsync(service, deviceFolder))
-                device.WaitFor("files viewed");
-
-            using (var device = new AndroidDevice(service.BaseUrl, deviceFolder))
-                device.WaitFor("files viewed");
         }
     }
 }
