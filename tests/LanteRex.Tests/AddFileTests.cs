@@ -20,18 +20,18 @@ namespace LanteRex.Tests
             Pick(device, path);
             device.WaitFor("meter-reading.txt");
             device.WaitFor("jsmith (Jane Smith)");
-            Step(device, "tap Choose Intray", "> A | Accounts");
+            device.Step("tap Choose Intray", "> A | Accounts");
             device.Send("tap Accounts");
-            Step(device, "tap Done", "== Add File ==");
+            device.Step("tap Done", "== Add File ==");
             device.WaitFor("Accounts");
-            Step(device, "tap Upload", "== Uploading... ==");
+            device.Step("tap Upload", "== Uploading... ==");
             device.WaitFor("[Add File]");
 
             lock (service.Data)
                 Assert.Contains(service.Data.Documents, d => d.FolderId == 201 && d.OriginalFileName == "meter-reading.txt" &&
                                                              d.Content.SequenceEqual(File.ReadAllBytes(path)));
-            Step(device, "tap Other Intrays", "> A | Accounts");
-            Step(device, "tap Accounts", "> meter-reading | ");
+            device.Step("tap Other Intrays", "> A | Accounts");
+            device.Step("tap Accounts", "> meter-reading | ");
         }
 
         [Fact]
@@ -43,8 +43,8 @@ namespace LanteRex.Tests
 
             Pick(device, "");
             device.WaitFor("[Add File]");
-            Step(device, "tap Add File", "? choose a file");
-            Step(device, path, "The document cannot be larger than 100MB.");
+            device.Step("tap Add File", "? choose a file");
+            device.Step(path, "The document cannot be larger than 100MB.");
 
             File.Delete(path);
             lock (service.Data)
@@ -59,10 +59,10 @@ namespace LanteRex.Tests
             Pick(device, NewFile("timesheet.txt", 20));
             device.WaitFor("jsmith (Jane Smith)");
 
-            Step(device, "tap Choose Intray", "> H | HR");
+            device.Step("tap Choose Intray", "> H | HR");
             device.Send("tap HR");
-            Step(device, "tap Done", "== Add File ==");
-            Step(device, "tap Upload", "The selected Intray is unavailable.");
+            device.Step("tap Done", "== Add File ==");
+            device.Step("tap Upload", "The selected Intray is unavailable.");
 
             lock (service.Data)
             {
@@ -71,7 +71,7 @@ namespace LanteRex.Tests
                     intray.Contributors = new int[0];
             }
             device.Send("answer OK");
-            Step(device, "tap Upload", ResultMessage.FailedToConnect);
+            device.Step("tap Upload", ResultMessage.FailedToConnect);
         }
 
         private static string NewFile(string name, long size)
@@ -83,17 +83,11 @@ namespace LanteRex.Tests
             return path;
         }
 
-        private static void Step(AndroidDevice device, string command, string shows)
-        {
-            device.Send(command);
-            device.WaitFor(shows);
-        }
-
         /// <summary>Files, Add File, and the path (or an empty line) for the picker; a file opens the Add File page.</summary>
         private static void Pick(AndroidDevice device, string path)
         {
-            Step(device, "tap Files", "[Add File]");
-            Step(device, "tap Add File", "? choose a file");
+            device.Step("tap Files", "[Add File]");
+            device.Step("tap Add File", "? choose a file");
             device.Send(path);
             if (path.Length > 0)
                 device.WaitFor("== Add File ==");

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using LanteRex.MobileService;
+using Newtonsoft.Json.Linq;
 using Xunit.Sdk;
 
 namespace LanteRex.Tests
@@ -33,7 +34,7 @@ namespace LanteRex.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
-            start.Environment["LANTEREX_DEVICE_DIR"] = deviceFolder ?? NewFolder();
+            start.Environment["LANTEREX_DEVICE_DIR"] = Folder = deviceFolder ?? NewFolder();
             start.Environment["HTTPS_PROXY"] = "http://127.0.0.1:9";
             start.Environment["NO_PROXY"] = "127.0.0.1,localhost";
             foreach (var name in new[] { "S3", "COGNITO_IDENTITY_PROVIDER", "COGNITO_IDENTITY" })
@@ -44,6 +45,9 @@ namespace LanteRex.Tests
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
         }
+
+        /// <summary>The device's folder: its files and its settings.</summary>
+        public string Folder { get; }
 
         public static string NewFolder() => Path.Combine(Path.GetTempPath(), "lanterex-tests", Path.GetRandomFileName());
 
@@ -60,6 +64,44 @@ namespace LanteRex.Tests
         }
 
         public void Send(string command) => _process.StandardInput.WriteLine(command);
+
+        /// <summary>Sends the command and waits for the screen to show the text; returns what it printed.</summary>
+        public string Step(string command, string shows)
+        {
+            Send(command);
+            return WaitFor(shows);
+        }
+
+        /// <summary>The settings of the device in the folder, as Plugin.Settings keeps them.</summary>
+        public static JObject Settings(string folder)
+        {
+            var file = Path.Combine(folder, "shared_prefs", "settings.json");
+            return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
+        }
+
+        /// <summary>
+        /// Settings, the preference, the cabinet and its indexes; once the app has saved them (off the
+        /// UI thread), back to the Settings tab.
+        /// </summary>
+        public void ChoosePreference(string preference, string cabinet, params string[] indexes)
+        {
+            Step("tap Settings", $"[{preference}]");
+            Step("tap " + preference, $"== {preference} ==");
+            Step("tap " + cabinet, "SELECT INDEX");
+            foreach (var index in indexes)
+                Step("tap " + index, $"> {index} | (CheckIcon)");
+            var key = preference.Replace(" ", string.Empty) + "Preferences";
+            var deadline = DateTime.UtcNow.AddMinutes(2);
+            while (!indexes.All(index => JArray.Parse((string)Settings(Folder)[key] ?? "[]")
+                       .Any(p => (string)p["cabinetName"] == cabinet && (string)p["indexLabel"] == index)))
+            {
+                if (DateTime.UtcNow > deadline)
+                    throw new XunitException($"The {preference} preference was not saved.");
+                Thread.Sleep(100);
+            }
+            Step("back", $"== {preference} ==");
+            Step("back", "[Sign out]");
+        }
 
         /// <summary>
         /// Waits (generously) until the screen prints the text after what earlier waits found; returns

@@ -9,25 +9,18 @@ namespace LanteRex.Tests
     {
         private const int MyIntray = 101, Accounts = 201;
 
-        /// <summary>Taps the text and waits for the screen to show <paramref name="shown"/>; returns what it printed.</summary>
-        private static string Tap(AndroidDevice device, string text, string shown)
-        {
-            device.Send("tap " + text);
-            return device.WaitFor(shown);
-        }
-
         private static void OpenMyIntray(AndroidDevice device)
         {
-            Tap(device, "Files", "[My Intray]");
-            Tap(device, "My Intray", "== My Intray ==");
+            device.Step("tap Files", "[My Intray]");
+            device.Step("tap My Intray", "== My Intray ==");
         }
 
         /// <summary>Opens the intray document, taps Move and picks the intray.</summary>
         private static void Move(AndroidDevice device, string document, string intray)
         {
-            Tap(device, document, "[Move]");
-            Tap(device, "Move", "## USERS");
-            Tap(device, intray, "* " + intray.Substring(0, 1) + " | " + intray);
+            device.Step("tap " + document, "[Move]");
+            device.Step("tap Move", "## USERS");
+            device.Step("tap " + intray, "* " + intray.Substring(0, 1) + " | " + intray);
             device.Send("tap Move To");
         }
 
@@ -66,10 +59,10 @@ namespace LanteRex.Tests
         {
             await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
             using var device = await AndroidDevice.PairedAsync(service);
-            Tap(device, "Files", "[Other Intrays]");
-            var listed = Tap(device, "Other Intrays", "## GROUPS\n> A | Accounts\n> H | HR\n## USERS\n> B | bjones (Bob Jones)");
+            device.Step("tap Files", "[Other Intrays]");
+            var listed = device.Step("tap Other Intrays", "## GROUPS\n> A | Accounts\n> H | HR\n## USERS\n> B | bjones (Bob Jones)");
 
-            listed += Tap(device, "HR", "== HR ==");
+            listed += device.Step("tap HR", "== HR ==");
             device.WaitFor("> Timesheet");
             Assert.DoesNotContain("akhan", listed);
         }
@@ -88,8 +81,8 @@ namespace LanteRex.Tests
             Assert.Equal(Accounts, FolderOf(service, 3001));
 
             device.Send("back");
-            Tap(device, "Other Intrays", "> A | Accounts");
-            Tap(device, "Accounts", "== Accounts ==");
+            device.Step("tap Other Intrays", "> A | Accounts");
+            device.Step("tap Accounts", "== Accounts ==");
             device.WaitFor("> Scanned invoice");
         }
 
@@ -112,7 +105,7 @@ namespace LanteRex.Tests
             await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
             using var device = await AndroidDevice.PairedAsync(service);
             device.WaitFor("Last 5 files viewed");
-            Tap(device, "Acme Ltd - Invoice INV-1001", "[Indexes]");
+            device.Step("tap Acme Ltd - Invoice INV-1001", "[Indexes]");
             device.Send("back");
             Assert.DoesNotContain("[Move]", device.WaitFor("== Recents =="));
         }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using LanteRex.Core.Helpers;
 using LanteRex.Core.Models;
 using LanteRex.MobileService;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace LanteRex.Tests
@@ -36,10 +35,10 @@ namespace LanteRex.Tests
             device.WaitFor("Generating Secure Connection");
             device.WaitFor("> Acme Ltd - Invoice INV-1001");
             device.WaitFor("tabs: [*Recents*] [Tasks] [Files] [Settings]");
-            var password = (string)Settings(folder)["Password"];
+            var password = (string)AndroidDevice.Settings(folder)["Password"];
             Assert.Equal(service.SignIn.Find(service.MobileUserName).Password, password.FromEncrypted());
             Assert.NotEqual(password, password.FromEncrypted());
-            Assert.Equal(service.MobileUserName, ((string)Settings(folder)["MobileUserName"]).FromEncrypted());
+            Assert.Equal(service.MobileUserName, ((string)AndroidDevice.Settings(folder)["MobileUserName"]).FromEncrypted());
             lock (service.Data)
                 Assert.True(service.Data.Devices.ContainsKey(service.MobileUserName));
         }
@@ -102,7 +101,7 @@ namespace LanteRex.Tests
 
             lock (service.Data)
                 Assert.False(service.Data.Devices.ContainsKey(service.MobileUserName));
-            Assert.Empty(Settings(folder));
+            Assert.Empty(AndroidDevice.Settings(folder));
             Assert.False(Directory.Exists(Path.Combine(folder, "files")));
             using (var device = new AndroidDevice(service.BaseUrl, folder))
                 device.WaitFor("[Get Started]");
@@ -144,13 +143,6 @@ namespace LanteRex.Tests
             device.WaitFor(message);
             device.WaitFor("[Scan Code]");
             device.Send("tap Scan Code");
-        }
-
-        /// <summary>The device's settings, as Plugin.Settings keeps them.</summary>
-        internal static JObject Settings(string deviceFolder)
-        {
-            var file = Path.Combine(deviceFolder, "shared_prefs", "settings.json");
-            return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
         }
     }
 }

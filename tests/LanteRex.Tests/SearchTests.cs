@@ -19,9 +19,9 @@ namespace LanteRex.Tests
             lock (service.Data)
                 service.Data.Cabinets.Add(new Cabinet { Id = 3, Name = "Accounts" });
 
-            Step(device, "tap Files", "[Search]");
-            Step(device, "tap Search", "> Clients");
-            Step(device, "refresh", "> Accounts");
+            device.Step("tap Files", "[Search]");
+            device.Step("tap Search", "> Clients");
+            device.Step("refresh", "> Accounts");
             device.WaitFor("> Clients");
             device.WaitFor("> HR");
         }
@@ -31,14 +31,14 @@ namespace LanteRex.Tests
         {
             await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
             using var device = await AndroidDevice.PairedAsync(service);
-            SetPreference(device, "Group Search By", "Client Name");
+            device.ChoosePreference("Group Search By", "Clients", "Client Name");
 
             Search(device, "Clients", "invoice");
 
             foreach (var text in new[] { "4 items found", "## ACME LTD", "> Acme Ltd - Invoice INV-0999", "> Acme Ltd - Invoice INV-1001",
                          "## BRIGHTSIDE CO", "> Brightside Co - Invoice INV-1002", "## CARTER & SONS", "> Carter & Sons - Invoice INV-1003" })
                 device.WaitFor(text);
-            Step(device, "tap Brightside Co - Invoice INV-1002", "== Brightside Co - Invoice INV-1002 ==");
+            device.Step("tap Brightside Co - Invoice INV-1002", "== Brightside Co - Invoice INV-1002 ==");
             device.WaitFor("[Open]");
         }
 
@@ -53,7 +53,7 @@ namespace LanteRex.Tests
             device.WaitFor("> Aisha Khan - Review notes");
 
             device.Send("type invoice");
-            Step(device, "submit", "Searching...");
+            device.Step("submit", "Searching...");
             device.WaitFor("No items found.");
         }
 
@@ -65,9 +65,9 @@ namespace LanteRex.Tests
             Search(device, "Clients", "invoice");
             device.WaitFor("4 items found");
 
-            Step(device, "tap Modified: All", "== Modified Date ==");
-            Step(device, "tap Last 30 days", "Last 30 days | (CheckIcon)");
-            Step(device, "tap Done", "[Modified: Last 30 days]");
+            device.Step("tap Modified: All", "== Modified Date ==");
+            device.Step("tap Last 30 days", "Last 30 days | (CheckIcon)");
+            device.Step("tap Done", "[Modified: Last 30 days]");
 
             device.WaitFor("2 items found");
             device.WaitFor("> Acme Ltd - Invoice INV-1001");
@@ -79,15 +79,15 @@ namespace LanteRex.Tests
         {
             await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
             using var device = await AndroidDevice.PairedAsync(service);
-            SetPreference(device, "Key Indexes", "Client Name");
-            Step(device, "tap Files", "[Search]");
-            Step(device, "tap Search", "> Clients");
-            Step(device, "tap Clients", "KEY INDEXES");
+            device.ChoosePreference("Key Indexes", "Clients", "Client Name");
+            device.Step("tap Files", "[Search]");
+            device.Step("tap Search", "> Clients");
+            device.Step("tap Clients", "KEY INDEXES");
 
-            Step(device, "tap Client Name", "> Acme Ltd | Last used");
+            device.Step("tap Client Name", "> Acme Ltd | Last used");
             device.WaitFor("> Brightside Co | Last used");
             device.WaitFor("> Carter & Sons | Last used");
-            Step(device, "tap Brightside Co", "2 items found");
+            device.Step("tap Brightside Co", "2 items found");
 
             device.WaitFor("> Brightside Co - Invoice INV-1002");
             device.WaitFor("> Brightside Co - Site photo");
@@ -112,30 +112,13 @@ namespace LanteRex.Tests
             Assert.Equal(new[] { "", "" }, Range(DisplayNames.All));
         }
 
-        private static void Step(AndroidDevice device, string command, string shows)
-        {
-            device.Send(command);
-            device.WaitFor(shows);
-        }
-
-        /// <summary>Settings, the preference, the Clients cabinet, then the index.</summary>
-        private static void SetPreference(AndroidDevice device, string preference, string index)
-        {
-            Step(device, "tap Settings", $"[{preference}]");
-            Step(device, "tap " + preference, "> Clients");
-            Step(device, "tap Clients", "> " + index);
-            Step(device, "tap " + index, $"> {index} | (CheckIcon)");
-            Step(device, "back", "> Clients");
-            Step(device, "back", "== Settings ==");
-        }
-
         private static void Search(AndroidDevice device, string cabinet, string keyword)
         {
-            Step(device, "tap Files", "[Search]");
-            Step(device, "tap Search", "> " + cabinet);
-            Step(device, "tap " + cabinet, "<search search: >");
+            device.Step("tap Files", "[Search]");
+            device.Step("tap Search", "> " + cabinet);
+            device.Step("tap " + cabinet, "<search search: >");
             device.Send("type " + keyword);
-            Step(device, "submit", "Searching...");
+            device.Step("submit", "Searching...");
         }
     }
 }

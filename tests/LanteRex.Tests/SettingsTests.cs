@@ -1,11 +1,6 @@
-using System;
-using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using LanteRex.MobileService;
-using Newtonsoft.Json.Linq;
 using Xunit;
-using Xunit.Sdk;
 
 namespace LanteRex.Tests
 {
@@ -35,7 +30,7 @@ namespace LanteRex.Tests
             var folder = AndroidDevice.NewFolder();
             using var device = await AndroidDevice.PairedAsync(service, folder);
 
-            Choose(device, folder, "File Name", "Clients", "Client Name");
+            device.ChoosePreference("File Name", "Clients", "Client Name");
             device.Send("tap Recents");
             device.Send("refresh");
             device.WaitFor("> Acme Ltd | ");
@@ -49,7 +44,7 @@ namespace LanteRex.Tests
             var folder = AndroidDevice.NewFolder();
             using var device = await AndroidDevice.PairedAsync(service, folder);
 
-            Choose(device, folder, "Group Search By", "Clients", "Document Type");
+            device.ChoosePreference("Group Search By", "Clients", "Document Type");
             SearchClients(device);
             device.Send("type Acme");
             device.Send("submit");
@@ -65,7 +60,7 @@ namespace LanteRex.Tests
             var folder = AndroidDevice.NewFolder();
             using var device = await AndroidDevice.PairedAsync(service, folder);
 
-            Choose(device, folder, "Key Indexes", "Clients", "Reference", "Year");
+            device.ChoosePreference("Key Indexes", "Clients", "Reference", "Year");
             SearchClients(device);
             device.WaitFor("KEY INDEXES");
             device.WaitFor("> Reference");
@@ -78,7 +73,7 @@ namespace LanteRex.Tests
             await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
             var folder = AndroidDevice.NewFolder();
             using (var device = await AndroidDevice.PairedAsync(service, folder))
-                Choose(device, folder, "File Name", "Clients", "Client Name");
+                device.ChoosePreference("File Name", "Clients", "Client Name");
 
             using (var device = new AndroidDevice(service.BaseUrl, folder))
             {
@@ -90,26 +85,6 @@ namespace LanteRex.Tests
             }
         }
 
-        /// <summary>Settings, the preference, the cabinet, its indexes (once saved), and back to Settings.</summary>
-        private static void Choose(AndroidDevice device, string folder, string preference, string cabinet, params string[] indexes)
-        {
-            device.Send("tap Settings");
-            device.WaitFor($"[{preference}]");
-            device.Send("tap " + preference);
-            device.WaitFor($"== {preference} ==");
-            device.Send("tap " + cabinet);
-            device.WaitFor("SELECT INDEX");
-            foreach (var index in indexes)
-                device.Send("tap " + index);
-            var key = preference.Replace(" ", string.Empty) + "Preferences";
-            Until(() => indexes.All(index => JArray.Parse((string)PairingTests.Settings(folder)[key] ?? "[]")
-                .Any(p => (string)p["cabinetName"] == cabinet && (string)p["indexLabel"] == index)));
-            device.Send("back");
-            device.WaitFor($"== {preference} ==");
-            device.Send("back");
-            device.WaitFor("[Sign out]");
-        }
-
         private static void SearchClients(AndroidDevice device)
         {
             device.Send("tap Files");
@@ -118,18 +93,6 @@ namespace LanteRex.Tests
             device.WaitFor("> HR");
             device.Send("tap Clients");
             device.WaitFor("<search");
-        }
-
-        /// <summary>Waits (generously) for what the app saves off the UI thread.</summary>
-        private static void Until(Func<bool> condition)
-        {
-            var deadline = DateTime.UtcNow.AddMinutes(2);
-            while (!condition())
-            {
-                if (DateTime.UtcNow > deadline)
-                    throw new XunitException("The settings were not saved.");
-                Thread.Sleep(100);
-            }
         }
     }
 }

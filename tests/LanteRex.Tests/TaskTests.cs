@@ -26,23 +26,6 @@ namespace LanteRex.Tests
             device.WaitFor("> Escalate");
         }
 
-        /// <summary>Picks a key index of a cabinet in the Settings tab's preferences and comes back to the tab.</summary>
-        internal static void ChooseKeyIndex(AndroidDevice device, string cabinet, string index)
-        {
-            device.Send("tap Settings");
-            device.WaitFor("[Key Indexes]");
-            device.Send("tap Key Indexes");
-            device.WaitFor("== Key Indexes ==");
-            device.Send("tap " + cabinet);
-            device.WaitFor("SELECT INDEXES");
-            device.Send("tap " + index);
-            device.WaitFor($"> {index} | (CheckIcon)");
-            device.Send("back");
-            device.WaitFor("== Key Indexes ==");
-            device.Send("back");
-            device.WaitFor("[Sign out]");
-        }
-
         [Fact]
         public async Task TheTasksTabListsTheCallersTasksAndARefreshWithNoneLeftSaysSo()
         {
@@ -63,7 +46,7 @@ namespace LanteRex.Tests
             await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
             Task(service, 601).DueBy = DateTime.Today.AddDays(-2);
             using var device = await AndroidDevice.PairedAsync(service);
-            ChooseKeyIndex(device, "Clients", "Reference");
+            device.ChoosePreference("Key Indexes", "Clients", "Reference");
 
             device.Send("tap Tasks");
             device.WaitFor("3 tasks");
