@@ -294,6 +294,6 @@ namespace LanteRex.Core.Services
         /// back to manual entry.
         /// </summary>
         public virtual Task<Result<string>> GetQrCodeViaCabiBond() =>
-            Task.FromResult(new Result<string> { Success = false, Status = StatusCode.RequestServerUpgrade });
+            Task.FromResult(new Result<string> { Success = false, Status = StatusCode.FailedToConnect });
     }
 }
