@@ -17,7 +17,25 @@ namespace LanteRex.Droid
 			public const int Chevron = 2130837505;
 
 			// aapt resource value: 0x7f020002
-			public const int ic_close_clear_cancel_gray_24dp = 2130837506;
+			public const int DocumentIcon = 2130837506;
+
+			// aapt resource value: 0x7f020003
+			public const int EmailIcon = 2130837507;
+
+			// aapt resource value: 0x7f020004
+			public const int ic_close_clear_cancel_gray_24dp = 2130837508;
+
+			// aapt resource value: 0x7f020005
+			public const int ImageIcon = 2130837509;
+
+			// aapt resource value: 0x7f020006
+			public const int TIFIcon = 2130837510;
+
+			// aapt resource value: 0x7f020007
+			public const int UnsupportedIcon = 2130837511;
+
+			// aapt resource value: 0x7f020008
+			public const int VideoIcon = 2130837512;
 
 			static Drawable()
 			{
