@@ -1,7 +1,7 @@
 using Android.App;
 using Android.OS;
-using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using LanteRex.Core.Helpers;
 using LanteRex.Core.Interfaces;
 using LanteRex.Core.Services;
 using Plugin.Connectivity;
@@ -23,20 +23,14 @@ namespace LanteRex.Droid
             base.OnCreate(savedInstanceState);
             Xamarin.Forms.Forms.Init(this, savedInstanceState);
 
-            Replace<ISystemIoWrapper>(() => new CoreSystemIoWrapper());
-            Replace<IPlatformService>(() => new AndroidPlatformService(FilesDir.AbsolutePath));
-            Replace<IMessenger>(() => Messenger.Default);
-            Replace<IConnectivity>(() => CrossConnectivity.Current);
+            IocFactory.Replace<ISystemIoWrapper>(() => new CoreSystemIoWrapper());
+            IocFactory.Replace<IPlatformService>(() => new AndroidPlatformService(FilesDir.AbsolutePath));
+            IocFactory.Replace<IMessenger>(() => Messenger.Default);
+            IocFactory.Replace<IConnectivity>(() => CrossConnectivity.Current);
             // LanteRexService has two constructors, so the container is given a factory.
-            Replace<ILanteRexService>(() => new LanteRexService());
+            IocFactory.Replace<ILanteRexService>(() => new LanteRexService());
 
             LoadApplication(new App());
-        }
-
-        private static void Replace<T>(System.Func<T> factory) where T : class
-        {
-            SimpleIoc.Default.Unregister<T>();
-            SimpleIoc.Default.Register(factory);
         }
     }
 }

@@ -9,10 +9,15 @@ namespace LanteRex.Core.Helpers
         /// <summary>Registers the app's notification and navigation services, replacing those of an earlier start.</summary>
         public static void RegisterInstances(INotificationService notificationService, INavigationService navigationService)
         {
-            SimpleIoc.Default.Unregister<INotificationService>();
-            SimpleIoc.Default.Register(() => notificationService);
-            SimpleIoc.Default.Unregister<INavigationService>();
-            SimpleIoc.Default.Register(() => navigationService);
+            Replace(() => notificationService);
+            Replace(() => navigationService);
+        }
+
+        /// <summary>Registers the factory in place of an earlier registration of the same type.</summary>
+        public static void Replace<T>(System.Func<T> factory) where T : class
+        {
+            SimpleIoc.Default.Unregister<T>();
+            SimpleIoc.Default.Register(factory);
         }
     }
 }
