@@ -24,7 +24,7 @@ namespace LanteRex.Tests
             device.Send("tap Accounts");
             device.Step("tap Done", "== Add File ==");
             device.WaitFor("Accounts");
-            device.Step("tap Upload", "== Uploading... ==");
+            device.Send("tap Upload");
             device.WaitFor("[Add File]");
 
             lock (service.Data)

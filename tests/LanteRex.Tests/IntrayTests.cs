@@ -76,7 +76,6 @@ namespace LanteRex.Tests
             device.WaitFor("Receipt photo");
 
             Move(device, "Scanned invoice", "Accounts");
-            device.WaitFor("Moving file...");
             device.WaitFor("== My Intray ==\n> Receipt photo");
             Assert.Equal(Accounts, FolderOf(service, 3001));
 

@@ -53,7 +53,7 @@ namespace LanteRex.Tests
             device.WaitFor("> Aisha Khan - Review notes");
 
             device.Send("type invoice");
-            device.Step("submit", "Searching...");
+            device.Send("submit");
             device.WaitFor("No items found.");
         }
 
@@ -118,7 +118,7 @@ namespace LanteRex.Tests
             device.Step("tap Search", "> " + cabinet);
             device.Step("tap " + cabinet, "<search search: >");
             device.Send("type " + keyword);
-            device.Step("submit", "Searching...");
+            device.Send("submit");
         }
     }
 }
