@@ -50,11 +50,15 @@ namespace LanteRex
 
         /// <summary>
         /// Accepts a Cabinet, which starts a fresh keyword search, or a SearchRequest, which
-        /// restores its mode and reruns the search from cache; any other value only wires the
-        /// search bar callbacks.
+        /// restores its mode and reruns the search from cache; a KeyIndexValue runs as the index
+        /// value search request built for it. Any other value only wires the search bar callbacks.
         /// </summary>
         public void SetParameter(object param)
         {
+            if (param is KeyIndexValue indexValue)
+                param = Core.Helpers.SearchHelpers.GetIndexValueSearchRequest(
+                    new PreferredIndexes { CabinetId = indexValue.FolderId, Index = indexValue.IndexNumber }, indexValue, string.Empty);
+
             if (param is Cabinet cabinet)
             {
                 ViewModel.SelectedCabinet = cabinet;

@@ -35,7 +35,7 @@ namespace LanteRex.Tests
         }
 
         [Fact]
-        public async Task CancellingThePickerChangesNothingAndAFileOver100MbIsRefusedBeforeAnyUpload()
+        public async Task CancellingThePickerChangesNothingAndAnUnreadableFileOrOneOver100MbIsRefusedBeforeAnyUpload()
         {
             await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
             using var device = await AndroidDevice.PairedAsync(service);
@@ -45,6 +45,9 @@ namespace LanteRex.Tests
             device.WaitFor("[Add File]");
             device.Step("tap Add File", "? choose a file");
             device.Step(path, "The document cannot be larger than 100MB.");
+            device.Send("answer OK");
+            device.Step("tap Add File", "? choose a file");
+            device.Step(path + ".missing", "Unable to access the selected file");
 
             File.Delete(path);
             lock (service.Data)

@@ -104,7 +104,7 @@ namespace LanteRex.Tests
         }
 
         [Fact]
-        public async Task IndexesShowTheDocumentsIndexValuesAndCloseReturns()
+        public async Task IndexesShowTheDocumentsIndexValuesAndCloseReturnsToAPageThatStillHearsTheNetwork()
         {
             await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
             using var device = await AndroidDevice.PairedAsync(service);
@@ -116,6 +116,7 @@ namespace LanteRex.Tests
             device.WaitFor("Reference\nINV-1001\nYear\n2025");
             device.Send("tap Close");
             device.WaitFor($"== {Invoice} ==");
+            device.Step("network off", "No Internet Connection\n");
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using LanteRex.MobileService;
 using Xunit;
@@ -65,6 +66,26 @@ namespace LanteRex.Tests
             device.WaitFor("KEY INDEXES");
             device.WaitFor("> Reference");
             device.WaitFor("> Year");
+        }
+
+        [Fact]
+        public async Task ARefreshOfAPreferenceWhileOneIsLoadingLeavesThatOneLoading()
+        {
+            await using var service = await CabinetService.StartAsync(0, AndroidDevice.NewFolder());
+            using var device = await AndroidDevice.PairedAsync(service);
+            device.Step("tap Settings", "[File Name]");
+            device.Step("tap File Name", "> HR | None");
+
+            // The service answers no call while its data is held.
+            lock (service.Data)
+            {
+                device.Step("refresh", "Loading...");
+                device.Send("refresh");
+                device.Step("network off", "No Internet Connection\n");
+                device.WaitFor("> HR | None");
+                var shown = device.Step("network on", "> HR | None");
+                Assert.Contains("Loading...", shown.Substring(0, shown.IndexOf("\n\n", StringComparison.Ordinal)));
+            }
         }
 
         [Fact]

@@ -384,6 +384,7 @@ namespace LanteRex.Services
       GoSettings settings = new GoSettings
       {
         GroupSearchByPreferences = GroupSearchByPreferences,
+        KeyIndexesPreferences = KeyIndexesPreferences,
         CabinetAndIndexes = CabinetAndIndexes,
         FileNamePreferences = FileNamePreferences,
         SessionInfo = SessionInfo,

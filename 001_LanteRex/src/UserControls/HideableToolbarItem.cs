@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -16,8 +17,6 @@ namespace LanteRex.UserControls
 		public static BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int),
 			typeof(HideableToolbarItem), defaultValue: 0, defaultBindingMode: BindingMode.TwoWay,
 			propertyChanged: OnPositionChanged);
-
-		private static readonly List<ToolbarItem> _noItems = new List<ToolbarItem>();
 
 		public HideableToolbarItem()
 		{
@@ -43,12 +42,15 @@ namespace LanteRex.UserControls
 			set => SetValue(PositionProperty, value);
 		}
 
+		/// <summary>
+		/// An item with no page yet gets a list of its own, which no page shares.
+		/// </summary>
 		private static IList<ToolbarItem> GetAllToolbarItems(HideableToolbarItem item)
 		{
 			if (item?.Parent == null)
-				return _noItems;
+				return new List<ToolbarItem>();
 
-			return ((item.Parent as ContentPage))?.ToolbarItems ?? _noItems;
+			return ((item.Parent as ContentPage))?.ToolbarItems ?? new List<ToolbarItem>();
 		}
 
 		private static void SortAllToolbarItems(IList<ToolbarItem> items)
@@ -58,8 +60,9 @@ namespace LanteRex.UserControls
 				if (items[i] is HideableToolbarItem item && !item.IsVisible)
 					items.RemoveAt(i--);
 
-			for (var i = 0; i < items.Count; i++)
-				if (items[i] is HideableToolbarItem item)
+			// Each item is moved once, in the order they stood, so none is skipped when another
+			// moves past it.
+			foreach (var item in items.OfType<HideableToolbarItem>().ToList())
 				{
 					items.Remove(item);
 					var added = false;

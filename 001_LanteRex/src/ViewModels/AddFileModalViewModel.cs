@@ -107,6 +107,9 @@ namespace LanteRex.ViewModels
                 }
                 catch (Exception)
                 {
+                    // As for a failed result, only a genuine failure is shown.
+                    if (!IsCancelled)
+                        PredefinedResults.FailedToConnect.ResolveFailure();
                 }
                 finally
                 {

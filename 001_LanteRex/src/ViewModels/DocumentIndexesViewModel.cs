@@ -27,9 +27,6 @@ namespace LanteRex.ViewModels
         {
             this._navigationService = nav;
             this._lanteRexService = lanteRexService;
-            // Registered in the constructor but unregistered on disappearing, so a reopened
-            // instance no longer receives messages.
-            this.MessengerInstance.Register<ActionMessages>(this, this.OnMessageReceived);
         }
 
         public System.Windows.Input.ICommand CloseModalCommand => new RelayCommand(() =>
@@ -44,6 +41,9 @@ namespace LanteRex.ViewModels
 
             this.DrawIndexesTableCommand.Execute(null);
             base.OnAppearing();
+            // Registered on every appearing, as it is unregistered on disappearing, so a reopened
+            // instance still receives messages.
+            this.MessengerInstance.Register<ActionMessages>(this, this.OnMessageReceived);
         }
 
         private void OnMessageReceived(ActionMessages message)

@@ -214,6 +214,10 @@ namespace LanteRex.ViewModels
             // Recomputed on every appearance because OnDisappearing clears HasAttachments.
             HasAttachments = Attachments != null && Attachments.Any();
             NoInternetAccess = !_lanteRexService.HasInternetAccess.HasValue || !_lanteRexService.HasInternetAccess.Value;
+            // Registered before the early returns below, as OnDisappearing unregisters it on every
+            // exit.
+            MessengerInstance.Register<ActionMessages>(this, OnActionMessageReceived);
+            base.OnAppearing();
             // When returning from a modal or after a load that already finished, this returns
             // before reloading. The flag is consumed here so that only one return is skipped.
             if (FileItemHelper.PreviousPageIsModal || _hasLoaded)
@@ -230,8 +234,6 @@ namespace LanteRex.ViewModels
                 ShowLoadingDetails = true;
                 FileSelectedCommand().HandleResult();
             }
-            MessengerInstance.Register<ActionMessages>(this, OnActionMessageReceived);
-            base.OnAppearing();
         }
 
         private void OnActionMessageReceived(ActionMessages message)
@@ -557,14 +559,14 @@ namespace LanteRex.ViewModels
                 {
                     var action = isAttachment ? Actions.ViewAttachment : Actions.View;
                     var label = isAttachment ? string.Empty : _viewDocumentType;
+                    // The first View event keeps the real source (Downloaded or FromCache). Every
+                    // later event from this screen, such as OpenDocument, is labelled FromCache,
+                    // because the file is on the device by then; it is set before the event is
+                    // sent, so an event that starts while this one is sending already reads it.
+                    _viewDocumentType = DocumentViewTypes.FromCache;
                     await utils.TrackEvent(SelectedFile.ToDocumentEvent(action, _platformService), FileItemHelper.ToCustomDefinition(_openDocumentRequest.SourceDimension, label));
                 }
             }
-
-            // The first View event keeps the real source (Downloaded or FromCache). Every later
-            // event from this screen, such as OpenDocument, is labelled FromCache, because the
-            // file is on the device by then.
-            _viewDocumentType = DocumentViewTypes.FromCache;
         }
 
         public override bool NoInternetAccess

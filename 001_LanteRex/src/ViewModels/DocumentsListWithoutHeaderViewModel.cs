@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
@@ -251,10 +250,10 @@ namespace LanteRex.ViewModels
 
             if (exception is not null)
             {
-                // Rethrowing through ExceptionDispatchInfo keeps the original stack trace, and it
-                // happens only after the busy flags, the cache write and the analytics have run,
-                // so a failed refresh still leaves the screen usable.
-                ExceptionDispatchInfo.Capture(exception).Throw();
+                // Shown only after the busy flags, the cache write and the analytics have run, so
+                // a failed refresh still leaves the screen usable; a rethrow from this async void
+                // command would end the app.
+                PredefinedResults.FailedToConnect.ResolveFailure();
             }
         });
 

@@ -155,13 +155,22 @@ namespace LanteRex.ViewModels
 
         /// <summary>
         /// The loop body always returns, so this opens the picker once unless a cancel message
-        /// arrived first, then yields null.
+        /// arrived first, then yields null. A picker that fails says so and yields null too.
         /// </summary>
         private async Task<FileData> GetFileDataAsync()
         {
             while (!IsFilePickerCancelled)
             {
-                return await CrossFilePicker.Current.PickFile();
+                try
+                {
+                    return await CrossFilePicker.Current.PickFile();
+                }
+                catch (Exception ex)
+                {
+                    System.Console.WriteLine(ex.ToString());
+                    PredefinedResults.UnableToAccessSelectedFile.ResolveFailure();
+                    return null;
+                }
             }
 
             return null;

@@ -390,11 +390,11 @@ namespace LanteRex.ViewModels
 
         async Task GetListAsync()
         {
+            // This guard stops overlapping loads from pull-to-refresh and GetItems. It stands
+            // before the finally block, so a skipped call leaves the running load's flags alone.
+            if (IsBusy) return;
             try
             {
-                // This guard stops overlapping loads from pull-to-refresh and GetItems. A skipped
-                // call still runs the finally block and resets IsRefreshing.
-                if (IsBusy) return;
                 IsRefreshToReload = false;
                 IsBusy = true;
 

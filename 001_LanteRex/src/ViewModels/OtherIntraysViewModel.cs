@@ -119,9 +119,9 @@ namespace LanteRex.ViewModels
                 var intrayProfileType = GetIntrayType(intray);
                 var heading = intrayProfileType == IntrayType.GroupIntray ? OtherIntraysHeaders.Groups : intray.IntrayType == IntrayType.UserIntray ? OtherIntraysHeaders.Users : string.Empty;
                 var collection = OtherIntrays.FirstOrDefault(i => i.Heading == heading);
-                // This counts all in-trays of this type, including the signed-in user's own, which
-                // is never added.
-                var intraysCount = intrays.Count(i => i.IntrayType == intrayProfileType);
+                // This counts the in-trays of this type that are added, so not the signed-in user's
+                // own.
+                var intraysCount = intrays.Count(i => i.IntrayType == intrayProfileType && IsMyIntray(i).Equals(false));
                 if (collection == null)
                 {
                     // The first item gets a separator when its type has more than one entry, or
@@ -162,12 +162,13 @@ namespace LanteRex.ViewModels
 
         private async Task GetListAsync()
         {
+            // Guards against overlapping loads when refresh and initial load fire together, before
+            // the finally block, which would end the running load's busy state.
+            if (IsBusy)
+                return;
+
             try
             {
-                // Guards against overlapping loads when refresh and initial load fire together.
-                if (IsBusy)
-                    return;
-
                 IsRefreshToReload = false;
                 IsBusy = true;
                 using (var commonUtils = new CommonFunctions(_lanteRexService, _platformService))

@@ -144,8 +144,9 @@ namespace LanteRex.ViewModels
             {
                 _selectedPreference = value;
                 RaisePropertyChanged(() => SelectedPreference);
-                // Navigates on every set, including null.
-                _navigationService.NavigateTo(ViewModelLocator.SelectIndexesPageKey, SelectedPreference);
+                // Navigates on every non-null set; a list that clears its selection opens nothing.
+                if (SelectedPreference != null)
+                    _navigationService.NavigateTo(ViewModelLocator.SelectIndexesPageKey, SelectedPreference);
             }
         }
 
@@ -177,8 +178,8 @@ namespace LanteRex.ViewModels
         #region RefreshCabinets
 
         /// <summary>
-        /// This does not await the refresh, so the finally block resets IsRefreshing as soon as the
-        /// request has started.
+        /// This does not await the refresh; RefreshCabinetsListAsync resets IsRefreshing when the
+        /// request ends.
         /// </summary>
         public ICommand RefreshCabinetsCommand => new RelayCommand(() =>
         {
@@ -199,9 +200,6 @@ namespace LanteRex.ViewModels
             catch (Exception e)
             {
                 Console.WriteLine(e);
-            }
-            finally
-            {
                 IsRefreshing = false;
             }
         });
@@ -221,11 +219,12 @@ namespace LanteRex.ViewModels
 
         private async void RefreshCabinetsListAsync()
         {
+            // Drops a refresh while a cache load or another refresh is still running, before the
+            // finally block below, which would end the running one's busy state.
+            if (IsBusy)
+                return;
             try
             {
-                // Drops a refresh while a cache load or another refresh is still running.
-                if (IsBusy)
-                    return;
                 IsBusy = true;
 
                 using (var request = new CommonFunctions(_lanteRexService, _platformService))

@@ -77,14 +77,15 @@ namespace LanteRex.ViewModels
 
         async void RefreshCabinetsListAsync()
         {
+            // A second refresh while one is in flight is dropped, not queued, before the finally
+            // block, which would end the running refresh's busy state.
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                // A second refresh while one is in flight is dropped, not queued.
-                if (IsBusy)
-                {
-                    return;
-                }
-
                 IsBusy = true;
 
                 using (var commonFunctions = new CommonFunctions(_lanteRexService, _platformService))

@@ -438,11 +438,12 @@ namespace LanteRex.ViewModels
                             ShowCancelButton = false;
 
                         // A failed internet check does not stop the search yet, because a cached
-                        // index-value result can still be shown offline.
+                        // index-value result can still be shown offline. A passed one clears the
+                        // flag an earlier offline check left.
                         var internetCheck = _lanteRexService.CheckInternetAccess();
+                        NoInternetAccess = !internetCheck.Success;
                         if (!internetCheck.Success)
                         {
-                            NoInternetAccess = true;
                             _notificationService.DisplayAlert(internetCheck);
                         }
 
@@ -503,6 +504,9 @@ namespace LanteRex.ViewModels
                             {
                                 searchResults.ResolveFailure();
                                 searchSuccess = false;
+                                // Drops the earlier search's results and count, so they are not
+                                // shown as this search's outcome.
+                                ClearSearch();
                                 return;
                             }
 
@@ -525,13 +529,14 @@ namespace LanteRex.ViewModels
                     {
                         PredefinedResults.FailedToConnect.ResolveFailure();
                         searchSuccess = false;
+                        ClearSearch();
                     }
                     finally
                     {
                         IsRefreshing = false;
                         IsBusy = false;
-                        // If the search failed before PopulateSearchResults, this reads the
-                        // previous result collection, or an empty one when none was ever set.
+                        // If the search returned offline before PopulateSearchResults, this reads
+                        // the previous result collection, or an empty one when none was ever set.
                         IsRefreshToReload = !GroupedSearchResults.Any() && IsIndexValueSearch;
                         IsItemsNotFoundKeyWordSearch = !GroupedSearchResults.Any() && IsKeywordSearch;
 
@@ -809,9 +814,10 @@ namespace LanteRex.ViewModels
             }
             catch (Exception ex)
             {
-                // Exceptions are only written to the console. GroupedSearchResults may be left
-                // partly filled, and the search still counts as successful.
+                // Written to the console and passed on, so the search fails instead of showing,
+                // counting and caching partly filled groups.
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 

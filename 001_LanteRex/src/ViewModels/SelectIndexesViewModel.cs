@@ -24,6 +24,8 @@ namespace LanteRex.ViewModels
         private CabinetIndexViewModel _preferredIndexViewModel;
         private PreferredIndexes _currentPreference;
         private List<CabinetIndexViewModel> _keyIndexes;
+        // Held while KeyIndexes changes and while a background cache write reads it and saves.
+        private readonly object _cacheLock = new object();
 
         public Action<bool> CanMultiSelected;
 
@@ -204,14 +206,14 @@ namespace LanteRex.ViewModels
                             selectedIndex.IsSelected = !selectedIndex.IsSelected;
                             if (!selectedIndex.IsSelected)
                             {
-                                KeyIndexes.Remove(index);
+                                lock (_cacheLock) KeyIndexes.Remove(index);
                             }
                         }
                         else
                         {
                             index = selectedIndex;
                             index.IsSelected = true;
-                            KeyIndexes.Add(index);
+                            lock (_cacheLock) KeyIndexes.Add(index);
                         }
 
                         RaisePropertyChanged(() => CabinetIndexes);
@@ -239,6 +241,9 @@ namespace LanteRex.ViewModels
 
         private void UpdateCachedData()
         {
+            // One write at a time, each reading the selection as it stands then, so a later tap's
+            // write is never overtaken by an earlier one's.
+            lock (_cacheLock)
             using (var helper = new CommonFunctions(_platformService))
             {
                 // Outside key-index mode the cached list holds just the single chosen index,

@@ -1,3 +1,4 @@
+using System;
 using GalaSoft.MvvmLight;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
@@ -129,14 +130,21 @@ namespace LanteRex.ViewModels
         }
 
         /// <summary>
-        /// Each read of the property creates a new command, and IsBusy stays true if sign-out
-        /// throws.
+        /// Each read of the property creates a new command. A sign-out that throws is shown as a
+        /// failure, and the spinner ends either way.
         /// </summary>
         public virtual ICommand SignOutCommand => new RelayCommand(async () =>
         {
             IsBusy = true;
             SpinnerText = "Signing out...";
-            await _lanteRexService.SignOutAsync();
+            try
+            {
+                await _lanteRexService.SignOutAsync();
+            }
+            catch (Exception)
+            {
+                PredefinedResults.FailedToConnect.ResolveFailure();
+            }
             SpinnerText = string.Empty;
             IsBusy = false;
         });
