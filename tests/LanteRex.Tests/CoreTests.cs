@@ -51,6 +51,21 @@ namespace LanteRex.Tests
         }
 
         [Fact]
+        public void CancelAllPreviousTokens_ReachesWorkStartedBeforeALaterCallAndTheNextCallStartsAfresh()
+        {
+            var service = NewService();
+            service.SetupCancellationToken();
+            var running = service.CancellationToken;
+            service.SetupCancellationToken();
+
+            service.CancelAllPreviousTokens();
+            Assert.True(running.IsCancellationRequested);
+
+            service.SetupCancellationToken();
+            Assert.False(service.CancellationToken.IsCancellationRequested);
+        }
+
+        [Fact]
         public void PclEncryption_RoundTripsAndReadsBlankOrForeignTextAsEmpty()
         {
             var encrypted = "secret value".ToEncrypted();

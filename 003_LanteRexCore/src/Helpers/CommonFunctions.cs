@@ -1044,9 +1044,9 @@ namespace LanteRex.Core.Helpers
                     UploadId = addFileRequest.UploadId
                 });
 
-            // Polling makes at most three status requests, with no delay between them. Only a
-            // failed request leads to another try; any parsed status other than completed returns
-            // at once.
+            // Polling makes at most three status requests, a second apart, so the server has a
+            // moment to process the file. Only a failed request leads to another try; any parsed
+            // status other than completed returns at once.
             var canProceed = false;
             var qCounter = 1;
 
@@ -1105,6 +1105,8 @@ namespace LanteRex.Core.Helpers
                 }
 
                 qCounter++;
+                if (!canProceed)
+                    await Task.Delay(1000);
             }
 
             return PredefinedResults.Ok;

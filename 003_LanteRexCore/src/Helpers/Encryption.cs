@@ -27,16 +27,20 @@ namespace LanteRex.Core.Helpers
         /// </summary>
         private static byte[] Decrypt(byte[] cipherData, byte[] Key, byte[] IV)
         {
-            MemoryStream ms = new MemoryStream();
-            Rijndael alg = Rijndael.Create();
+            using (MemoryStream ms = new MemoryStream())
+            using (Rijndael alg = Rijndael.Create())
+            {
+                alg.Key = Key;
+                alg.IV = IV;
+                using (ICryptoTransform decryptor = alg.CreateDecryptor())
+                using (CryptoStream cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Write))
+                {
+                    cs.Write(cipherData, 0, cipherData.Length);
+                    cs.Close();
+                }
 
-            alg.Key = Key;
-            alg.IV = IV;
-            CryptoStream cs = new CryptoStream(ms, alg.CreateDecryptor(), CryptoStreamMode.Write);
-            cs.Write(cipherData, 0, cipherData.Length);
-            cs.Close();
-
-            return ms.ToArray();
+                return ms.ToArray();
+            }
         }
     }
 }

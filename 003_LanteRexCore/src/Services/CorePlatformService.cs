@@ -85,10 +85,17 @@ namespace LanteRex.Core.Services
                     // written, however often it was read since.
                     if (SystemIoWrapper.FileGetCreationTime(file).AddHours(24) < DateTime.Now)
                     {
-                        // Cached files are made read-only when moved in, and the flag has to be
-                        // cleared before delete.
-                        SystemIoWrapper.FileSetAttributesToNormal(file);
-                        SystemIoWrapper.FileDelete(file);
+                        try
+                        {
+                            // Cached files are made read-only when moved in, and the flag has to
+                            // be cleared before delete.
+                            SystemIoWrapper.FileSetAttributesToNormal(file);
+                            SystemIoWrapper.FileDelete(file);
+                        }
+                        catch
+                        {
+                            // ignored: a file in use stays for the next sweep, and the rest go
+                        }
                     }
                 }
             }
@@ -107,7 +114,10 @@ namespace LanteRex.Core.Services
                 {
                     if (SystemIoWrapper.DirectoryGetCreationTime(directories[i]).AddHours(24) < DateTime.Now)
                     {
-                        // Deletes recursively, contents and all, with no attribute reset first.
+                        // Deletes recursively, contents and all, once the read-only flag that the
+                        // cache move sets is cleared from the files in it.
+                        foreach (var file in SystemIoWrapper.DirectoryGetAllFiles(directories[i]))
+                            SystemIoWrapper.FileSetAttributesToNormal(file);
                         SystemIoWrapper.DirectoryDelete(directories[i]);
                     }
                 }
@@ -144,9 +154,9 @@ namespace LanteRex.Core.Services
             try
             {
                 string revisedFileName = fileItem.FileName;
-                // Spaces become "+", e.g. "my doc.pdf" gives "file:/<root>/my+doc.pdf", so this
-                // path need not match the file written by GetSavePath.
-                revisedFileName = revisedFileName.Replace(" ", "+");
+                // Spaces are escaped as a URL needs them, e.g. "my doc.pdf" gives
+                // "file:/<root>/my%20doc.pdf", which still names the file written by GetSavePath.
+                revisedFileName = revisedFileName.Replace(" ", "%20");
                 string filePath = "file:/" + SystemIoWrapper.PathCombine(_documentPath, revisedFileName);
                 return filePath;
             }

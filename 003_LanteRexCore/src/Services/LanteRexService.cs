@@ -369,7 +369,7 @@ namespace LanteRex.Core.Services
     /// <returns>A result indicating success or failure</returns>
     public async Task<Result> LoginAsync()
     {
-      // The new token source is created before waiting on the semaphore, so a cancel issued while
+      // The token source is set up before waiting on the semaphore, so a cancel issued while
       // queued applies to this call.
       SetupCancellationToken();
 
@@ -470,10 +470,19 @@ namespace LanteRex.Core.Services
 
 
     /// <summary>
-    /// Generates a new cancellation token source and sets the CancellationToken property
+    /// Generates a new cancellation token source, once the previous one is cancelled, and sets the
+    /// CancellationToken property
     /// </summary>
     public void SetupCancellationToken()
     {
+      // a source that is not cancelled is kept: work still running holds its token, so
+      // CancelAllPreviousTokens must still reach it
+      if (_cancellationTokenSource?.IsCancellationRequested == false)
+      {
+        CancellationToken = _cancellationTokenSource.Token;
+        return;
+      }
+
       // get rid of the previous source
       _cancellationTokenSource?.Dispose();
 
@@ -909,7 +918,7 @@ namespace LanteRex.Core.Services
       CancelAllPreviousTokens();
 
       // wait for the cloud sign out to finish before clearing the local session
-      _ = Task.Run(async () => HasInternetAccess.HasValue && ((await GetApiResponseAsync(new ApiRequestModel(_platformService, "SIGNOUT", null))).Success)).Result;
+      _ = Task.Run(async () => HasInternetAccess == true && ((await GetApiResponseAsync(new ApiRequestModel(_platformService, "SIGNOUT", null))).Success)).Result;
 
       _cognitoUser?.SignOut();
       ClearCredentials();
