@@ -11,6 +11,11 @@ namespace LanteRex.MobileService.Shared.GoogleAnalytics
     public static class GoogleAnalytics
     {
         /// <summary>
+        /// One client serves every hit, so no call leaves a client and its connections behind.
+        /// </summary>
+        private static readonly System.Net.Http.HttpClient HttpClient = new System.Net.Http.HttpClient();
+
+        /// <summary>
         /// async void: the caller cannot await it or see its errors, so all failures are caught
         /// here.
         /// </summary>
@@ -28,7 +33,7 @@ namespace LanteRex.MobileService.Shared.GoogleAnalytics
 
                 // Unlike TrackException, this path does not check SupportAnalytics or an empty
                 // tracking code before sending.
-                var helper = new GoogleAnalyticsHelper(trackingCode, appUser);
+                var helper = new GoogleAnalyticsHelper(trackingCode, appUser, HttpClient);
                 var data = userEvent.GetEventsData();
 
                 // Add more dimensions and metrics if needed
@@ -79,7 +84,7 @@ namespace LanteRex.MobileService.Shared.GoogleAnalytics
             try
             {
                 var trackingCode = GetTrackingCodeFromUrl(url);
-                var helper = new GoogleAnalyticsHelper(trackingCode, appUser);
+                var helper = new GoogleAnalyticsHelper(trackingCode, appUser, HttpClient);
 
                 // Returns unless the user allows analytics and a tracking code was found.
                 if (!(appUser.SupportAnalytics && !string.IsNullOrWhiteSpace(trackingCode)))
