@@ -15,9 +15,9 @@ namespace LanteRex
 		/// Chains to the parameterless constructor so InitializeComponent runs before ViewModel is
 		/// used.
 		/// </summary>
-		public MyIntrayPage(IntrayProfile intrayName) : this()
+		public MyIntrayPage(IntrayProfile intray) : this()
 		{
-			ViewModel.FilesListViewModel.UpdateCollectionName(intrayName);
+			ViewModel.FilesListViewModel.UpdateCollectionName(intray);
 		}
 	}
 }

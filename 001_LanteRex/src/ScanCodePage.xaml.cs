@@ -18,7 +18,7 @@ namespace LanteRex
         private bool _isScanning;
 
         /// <summary>
-        /// Scanning is wired only off WinPhone; there the toolbar is cleared and the camera toggled
+        /// Scanning is wired only off WPF; there the toolbar is cleared and the camera toggled
         /// off through the view model.
         /// </summary>
         public ScanCodePage()

@@ -42,10 +42,10 @@ namespace LanteRex
             SetParameter(indexValue);
         }
 
-        public SearchResultsPage(Cabinet request)
+        public SearchResultsPage(Cabinet cabinet)
             : this()
         {
-            SetParameter(request);
+            SetParameter(cabinet);
         }
 
         /// <summary>

@@ -16,6 +16,6 @@ namespace LanteRex.Services
         public Task<bool> DisplayAlert(string title, string mesg, string acceptLabel, string cancelLabel) =>
             CurrentPage.DisplayAlert(title, mesg, acceptLabel, cancelLabel);
 
-        public void DisplayAlert(Result signInResult) => DisplayAlert("LanteRex", signInResult.ErrorMessage, "OK");
+        public void DisplayAlert(Result result) => DisplayAlert("LanteRex", result.ErrorMessage, "OK");
     }
 }

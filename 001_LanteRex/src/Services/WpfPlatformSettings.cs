@@ -26,8 +26,8 @@ namespace LanteRex.Services
     private string _fileNamePreferencesJson;
     private string _groupSearchByPreferencesJson;
     private string _windowSettingsInfoJson;
-    private string _groupIntrays;
-    private string _keyIndexesPreferences;
+    private string _otherIntraysJson;
+    private string _keyIndexesPreferencesJson;
 
     /// <summary>
     /// Created lazily by Instance and replaced after every save or clear, so code that kept an
@@ -201,8 +201,8 @@ namespace LanteRex.Services
       {
         if (string.IsNullOrWhiteSpace(_groupSearchByPreferencesJson))
         {
-          List<PreferredIndexes> filenamePreferences = new List<PreferredIndexes>();
-          _groupSearchByPreferencesJson = JsonConvert.SerializeObject(filenamePreferences);
+          List<PreferredIndexes> groupSearchByPreferences = new List<PreferredIndexes>();
+          _groupSearchByPreferencesJson = JsonConvert.SerializeObject(groupSearchByPreferences);
         }
         return JsonConvert.DeserializeObject<ObservableCollection<PreferredIndexes>>(_groupSearchByPreferencesJson);
       }
@@ -215,27 +215,27 @@ namespace LanteRex.Services
     {
       get
       {
-        if (string.IsNullOrWhiteSpace(_groupIntrays))
+        if (string.IsNullOrWhiteSpace(_otherIntraysJson))
         {
           List<IntrayProfile> intraysPreferences = new List<IntrayProfile>();
-          _groupIntrays = JsonConvert.SerializeObject(intraysPreferences);
+          _otherIntraysJson = JsonConvert.SerializeObject(intraysPreferences);
         }
-        return JsonConvert.DeserializeObject<ObservableCollection<IntrayProfile>>(_groupIntrays);
+        return JsonConvert.DeserializeObject<ObservableCollection<IntrayProfile>>(_otherIntraysJson);
       }
-      set { _groupIntrays = JsonConvert.SerializeObject(value); }
+      set { _otherIntraysJson = JsonConvert.SerializeObject(value); }
     }
     public ObservableCollection<PreferredIndexes> KeyIndexesPreferences
     {
       get
       {
-        if (string.IsNullOrWhiteSpace(_keyIndexesPreferences))
+        if (string.IsNullOrWhiteSpace(_keyIndexesPreferencesJson))
         {
-          List<PreferredIndexes> filenamePreferences = new List<PreferredIndexes>();
-          _keyIndexesPreferences = JsonConvert.SerializeObject(filenamePreferences);
+          List<PreferredIndexes> keyIndexesPreferences = new List<PreferredIndexes>();
+          _keyIndexesPreferencesJson = JsonConvert.SerializeObject(keyIndexesPreferences);
         }
-        return JsonConvert.DeserializeObject<ObservableCollection<PreferredIndexes>>(_keyIndexesPreferences);
+        return JsonConvert.DeserializeObject<ObservableCollection<PreferredIndexes>>(_keyIndexesPreferencesJson);
       }
-      set { _keyIndexesPreferences = JsonConvert.SerializeObject(value); }
+      set { _keyIndexesPreferencesJson = JsonConvert.SerializeObject(value); }
     }
     /// <summary>
     /// Both files live in this one folder. Its creation time is part of the device id, so

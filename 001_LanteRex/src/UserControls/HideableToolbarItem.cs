@@ -86,13 +86,13 @@ namespace LanteRex.UserControls
 
 		private static void OnIsVisibleChanged(BindableObject bindable, object oldvalue, object newvalue)
 		{
-			var selected = (bool)newvalue;
+			var isVisible = (bool)newvalue;
 
 			var item = bindable as HideableToolbarItem;
 			var items = GetAllToolbarItems(item);
-			if (selected && !items.Contains(item))
+			if (isVisible && !items.Contains(item))
 				items.Add(item);
-			else if (!selected && items.Contains(item)) items.Remove(item);
+			else if (!isVisible && items.Contains(item)) items.Remove(item);
 
 			SortAllToolbarItems(items);
 		}

@@ -161,9 +161,9 @@ namespace LanteRex.ViewModels
                 this.IsBusy = true;
                 this.CanConnect = false;
 
-                using (var request = new CommonFunctions(this._lanteRexService, this._platformService))
+                using (var commonUtils = new CommonFunctions(this._lanteRexService, this._platformService))
                 {
-                    var response = await request.GetFilesResponse();
+                    var response = await commonUtils.GetFilesResponse();
                     if (response.Success)
                     {
                         var documents = response.Value;
@@ -187,9 +187,9 @@ namespace LanteRex.ViewModels
                 this.IsBusy = false;
                 if (hasSuccessfullyRetrievedRecentDocuments)
                 {
-                    using (var request = new CommonFunctions(this._lanteRexService, this._platformService))
+                    using (var commonUtils = new CommonFunctions(this._lanteRexService, this._platformService))
                     {
-                        await request.LoadPreferencesAsync();
+                        await commonUtils.LoadPreferencesAsync();
                     }
                 }
             }

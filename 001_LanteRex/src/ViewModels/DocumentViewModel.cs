@@ -472,18 +472,18 @@ namespace LanteRex.ViewModels
                 ProgressReport = SelectedFile.FileSize.BytesToString();
                 IsFileTypeSupported = IsEmail || _platformService.IsRenderedInWebViewer(SelectedFile);
 
-                var isAvailable = _lanteRexService.CheckInternetAccess();
-                NoInternetAccess = !isAvailable.Success;
+                var internetAccessResult = _lanteRexService.CheckInternetAccess();
+                NoInternetAccess = !internetAccessResult.Success;
                 // When offline, an uncached top-level file cannot be shown, so the screen closes
                 // at once. Attachments are still allowed because they are read from the saved
                 // parent.
-                if (!isAvailable.Success && !_platformService.IsCached(SelectedFile) && !IsAttachment)
+                if (!internetAccessResult.Success && !_platformService.IsCached(SelectedFile) && !IsAttachment)
                 {
                     IsDeleted = true;
-                    NoDocumentFound = isAvailable.ErrorMessage;
+                    NoDocumentFound = internetAccessResult.ErrorMessage;
                     _navigationService.GoBack();
 
-                    return isAvailable;
+                    return internetAccessResult;
                 }
 
                 // Attachments skip download progress because they come from the already-saved
@@ -571,10 +571,10 @@ namespace LanteRex.ViewModels
 
         public override bool NoInternetAccess
         {
-            get => _noInternetAccess1;
+            get => _noInternetAccess;
             set
             {
-                _noInternetAccess1 = value;
+                _noInternetAccess = value;
                 RaisePropertyChanged(() => NoInternetAccess);
             }
         }
@@ -589,7 +589,7 @@ namespace LanteRex.ViewModels
             }
         }
 
-        private bool _noInternetAccess1;
+        private bool _noInternetAccess;
 
         public bool IsDeleted
         {

@@ -107,9 +107,9 @@ namespace LanteRex.ViewModels
                     RaisePropertyChanged(() => RefreshText);
                     RaisePropertyChanged(() => FooterText);
 
-                    using var request = new CommonFunctions(_lanteRexService, _platformService);
+                    using var commonUtils = new CommonFunctions(_lanteRexService, _platformService);
 
-                    await request.TrackEvent(_currentIntray.ToIntrayEvent(Files.Count), new CustomDefinitions
+                    await commonUtils.TrackEvent(_currentIntray.ToIntrayEvent(Files.Count), new CustomDefinitions
                     {
                         SourceDimension = string.Empty,
                         ViewTypeDimension = DocumentViewTypes.FromCache
@@ -226,9 +226,9 @@ namespace LanteRex.ViewModels
                 // empty one.
                 TemporaryCache.AddToCache(intrayDataId, Files.ToList());
 
-                using var request = new CommonFunctions(_lanteRexService, _platformService);
+                using var commonUtils = new CommonFunctions(_lanteRexService, _platformService);
 
-                await request.TrackEvent(_currentIntray.ToIntrayEvent(Files.Count), new CustomDefinitions
+                await commonUtils.TrackEvent(_currentIntray.ToIntrayEvent(Files.Count), new CustomDefinitions
                 {
                     SourceDimension = string.Empty,
                     ViewTypeDimension = DocumentViewTypes.Downloaded
@@ -236,11 +236,11 @@ namespace LanteRex.ViewModels
             }
             else if (IsRecentDocumentsPage)
             {
-                using var request = new CommonFunctions(_lanteRexService, _platformService);
+                using var commonUtils = new CommonFunctions(_lanteRexService, _platformService);
 
                 // On the recents page _currentIntray may never have been set, so this event is
                 // sent with a count of zero rather than the number of files.
-                await request.TrackEvent(_currentIntray.ToIntrayEvent(0));
+                await commonUtils.TrackEvent(_currentIntray.ToIntrayEvent(0));
             }
 
             IsRefreshToReload = !Files.Any();
@@ -376,9 +376,9 @@ namespace LanteRex.ViewModels
         {
             try
             {
-                using var request = new CommonFunctions(_lanteRexService, _platformService);
+                using var commonUtils = new CommonFunctions(_lanteRexService, _platformService);
 
-                var filesResult = await request.GetFilesResponse(_currentIntray);
+                var filesResult = await commonUtils.GetFilesResponse(_currentIntray);
 
                 if (!filesResult.Success)
                 {

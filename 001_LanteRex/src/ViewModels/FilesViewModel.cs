@@ -50,23 +50,23 @@ namespace LanteRex.ViewModels
                 
                 // A null result from the picker is allowed here; the using statement skips
                 // disposal when the value is null.
-                using (var fileStream = await GetFileDataAsync())
+                using (var pickedFile = await GetFileDataAsync())
                 {
                     try
                     {
                         IsBusy = true;
 
-                        if (fileStream != null)
+                        if (pickedFile != null)
                         {
-                            var workableFile = SimpleIoc.Default.GetInstance<ISystemIoWrapper>();
-                            workableFile.CreateDirectory(_platformService.LocalStorageDirectory);
+                            var systemIoWrapper = SimpleIoc.Default.GetInstance<ISystemIoWrapper>();
+                            systemIoWrapper.CreateDirectory(_platformService.LocalStorageDirectory);
                             // The picked file is copied into local storage under its own name, so
                             // a later pick of the same name replaces it.
-                            var path = workableFile.PathCombine(_platformService.LocalStorageDirectory, fileStream.FileName);
+                            var path = systemIoWrapper.PathCombine(_platformService.LocalStorageDirectory, pickedFile.FileName);
                             
                             // Bytes to mebibytes: 1048576 bytes is 1 MB, so a 157286400-byte file
                             // gives 150 and is rejected.
-                            double fileSizeInMb = fileStream.DataArray.Length / 1048576.0;
+                            double fileSizeInMb = pickedFile.DataArray.Length / 1048576.0;
                             if (fileSizeInMb > 100)
                             {
                                 PredefinedResults.FailedToUploadDocumentLargerThan100Mb.ResolveFailure();
@@ -78,7 +78,7 @@ namespace LanteRex.ViewModels
                             if (File.Exists(path))
                                 File.Delete(path);
 
-                            File.WriteAllBytes(path, fileStream.DataArray);
+                            File.WriteAllBytes(path, pickedFile.DataArray);
 
                             // The existence check after writing confirms the copy is there before
                             // handing its path to the add-file page.

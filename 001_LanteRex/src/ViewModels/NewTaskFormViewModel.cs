@@ -30,7 +30,7 @@ namespace LanteRex.ViewModels
         private string _newTaskComment;
         private TaskAction _taskToComplete;
         private bool _isBusy;
-        private string _spinnerText1;
+        private string _spinnerText;
         private bool _showControls;
         private DateTime _minimumDate;
         private bool _noInternetAccess;
@@ -361,10 +361,10 @@ namespace LanteRex.ViewModels
 
         public override string SpinnerText
         {
-            get => _spinnerText1;
+            get => _spinnerText;
             set
             {
-                _spinnerText1 = value;
+                _spinnerText = value;
                 RaisePropertyChanged(() => SpinnerText);
             }
         }

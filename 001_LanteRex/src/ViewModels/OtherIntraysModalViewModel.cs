@@ -29,7 +29,7 @@ namespace LanteRex.ViewModels
         bool _isBusy;
         bool _isRefreshToReload;
         IntrayProfile _selectedItem;
-        bool _noInternetAccess1;
+        bool _noInternetAccess;
         ObservableCollection<OtherIntraysCollection> _otherIntrays;
         bool _canExecute;
         bool _showOtherIntrays;
@@ -137,10 +137,10 @@ namespace LanteRex.ViewModels
                     string intrayName= name.Length > 20 ? name.Substring(0, 18) + "..." : name;
                     MovingToIntrayText = "Moving file..." + Environment.NewLine + " to " + intrayName + " Intray";
 
-                    using (CommonFunctions moveRequest = new CommonFunctions(_lanteRexService, _platformService))
+                    using (CommonFunctions commonUtils = new CommonFunctions(_lanteRexService, _platformService))
                     {
                         //Check internet connectivity
-                        var connectivityResult = moveRequest.CheckInternetConnectivity();
+                        var connectivityResult = commonUtils.CheckInternetConnectivity();
 
                         if (!connectivityResult.Success)
                         {
@@ -151,7 +151,7 @@ namespace LanteRex.ViewModels
                         
                         // Group intrays are sent under their full name. Any other intray is sent
                         // under the first space-separated word of its name only.
-                        var putRequestResult = await moveRequest
+                        var putRequestResult = await commonUtils
                             .MoveToIntrayResponse(new MobileService.Shared.Request.PutMoveToIntrayRequest
                             {
                                 FileId = SelectedFile.FileId,
@@ -167,7 +167,7 @@ namespace LanteRex.ViewModels
                         }
 
                         UnSelectionIntrays();
-                        await moveRequest.TrackEvent(SelectedFile.ToDocumentEvent(MobileService.Shared.GoogleAnalytics.Classes.Actions.MoveIntray, _platformService), _openDocumentRequest.SourceDimension.ToCustomDefinition());
+                        await commonUtils.TrackEvent(SelectedFile.ToDocumentEvent(MobileService.Shared.GoogleAnalytics.Classes.Actions.MoveIntray, _platformService), _openDocumentRequest.SourceDimension.ToCustomDefinition());
 
                         // The file is removed from the cached source-intray list only when the
                         // source is known, its folder id is zero or more, and the target has a
@@ -445,10 +445,10 @@ namespace LanteRex.ViewModels
 
         public override bool NoInternetAccess
         {
-            get => _noInternetAccess1;
+            get => _noInternetAccess;
             set
             {
-                _noInternetAccess1 = value;
+                _noInternetAccess = value;
                 RaisePropertyChanged(() => NoInternetAccess);
             }
         }

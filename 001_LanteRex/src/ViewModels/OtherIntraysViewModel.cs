@@ -31,7 +31,7 @@ namespace LanteRex.ViewModels
         private bool _isBusy;
         private bool _isRefreshToReload;
         private IntrayProfile _selectedItem;
-        private bool _noInternetAccess1;
+        private bool _noInternetAccess;
         private ObservableCollection<OtherIntraysCollection> _otherIntrays;
 
         public OtherIntraysViewModel()
@@ -260,10 +260,10 @@ namespace LanteRex.ViewModels
 
         public override bool NoInternetAccess
         {
-            get => _noInternetAccess1;
+            get => _noInternetAccess;
             set
             {
-                _noInternetAccess1 = value;
+                _noInternetAccess = value;
                 RaisePropertyChanged(() => NoInternetAccess);
             }
         }

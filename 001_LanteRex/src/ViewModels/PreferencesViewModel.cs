@@ -44,9 +44,9 @@ namespace LanteRex.ViewModels
             }
         }
 
-        public PreferencesViewModel(INavigationService navigationService, ILanteRexService reckonService)
+        public PreferencesViewModel(INavigationService navigationService, ILanteRexService lanteRexService)
         {
-            _lanteRexService = reckonService;
+            _lanteRexService = lanteRexService;
             _navigationService = navigationService;
             _notificationService = SimpleIoc.Default.GetInstance<INotificationService>();
             _platformService = SimpleIoc.Default.GetInstance<IPlatformService>();
@@ -227,9 +227,9 @@ namespace LanteRex.ViewModels
             {
                 IsBusy = true;
 
-                using (var request = new CommonFunctions(_lanteRexService, _platformService))
+                using (var commonUtils = new CommonFunctions(_lanteRexService, _platformService))
                 {
-                    var folderResponseResult = await request.GetFoldersResponse();
+                    var folderResponseResult = await commonUtils.GetFoldersResponse();
                     if (!folderResponseResult.Success)
                     {
                         folderResponseResult.ResolveFailure();
@@ -237,8 +237,8 @@ namespace LanteRex.ViewModels
                     }
 
                     // The folder data must be loaded before GetPreferences, which reads from it.
-                    request.LoadFolderData(folderResponseResult.Value);
-                    PreferredIndexes = request.GetPreferences(PreferenceToConfigure);
+                    commonUtils.LoadFolderData(folderResponseResult.Value);
+                    PreferredIndexes = commonUtils.GetPreferences(PreferenceToConfigure);
                 }
 
                 // Tells other screens that preferred indexes and the index configuration have

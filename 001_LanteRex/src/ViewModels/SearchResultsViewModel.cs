@@ -752,16 +752,16 @@ namespace LanteRex.ViewModels
                 var hasResults = RawSearchResults != null && RawSearchResults.Any();
                 // The grouping preference is chosen per cabinet. It is null when the user has none
                 // for this cabinet or when SearchRequest is null.
-                var uniquifiedSort = _platformService.Settings.GroupSearchByPreferences.FirstOrDefault(p =>
+                var groupBy = _platformService.Settings.GroupSearchByPreferences.FirstOrDefault(p =>
                     SearchRequest != null && p.CabinetId == SearchRequest.Cabinet.Id);
 
                 var initialSearchResults = hasResults
-                    ? new List<FileItem>(FileItemHelper.ConvertToFileItems(RawSearchResults, uniquifiedSort))
+                    ? new List<FileItem>(FileItemHelper.ConvertToFileItems(RawSearchResults, groupBy))
                     : new List<FileItem>();
 
                 GroupedSearchResults = new ObservableCollection<GroupedSearchResults>();
 
-                var sortedResult = FileItemHelper.SortResultsByIndex(initialSearchResults, uniquifiedSort);
+                var sortedResult = FileItemHelper.SortResultsByIndex(initialSearchResults, groupBy);
 
 
                 var currentItem = 0;

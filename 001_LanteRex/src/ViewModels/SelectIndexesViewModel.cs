@@ -144,7 +144,7 @@ namespace LanteRex.ViewModels
                 PreferredIndexViewModel = CabinetIndexes.FirstOrDefault(i => i.IsSelected) ??
                                           CabinetIndexes.FirstOrDefault(i => isGroupSearchBy
                                               ? i.Index == NonIndexPreferences.LastModifiedDateIndexNumber
-                                              : i.Index == 0);
+                                              : i.Index == NonIndexPreferences.OriginalFileNameIndexNumber);
             }
 
             SelectIndexText = CurrentPreference.PreferenceType == (int)PreferenceTypes.KeyIndexes

@@ -18,7 +18,7 @@ namespace LanteRex.ViewModels
         private readonly IPlatformService _platformService;
         private TaskAction _taskToComplete;
         private bool _isBusy;
-        private string _spinnerText1;
+        private string _spinnerText;
         private bool _noInternetAccess;
         private ObservableCollection<string> _taskActionReasons;
 
@@ -142,10 +142,10 @@ namespace LanteRex.ViewModels
 
         public override string SpinnerText
         {
-            get => _spinnerText1;
+            get => _spinnerText;
             set
             {
-                _spinnerText1 = value;
+                _spinnerText = value;
                 RaisePropertyChanged(() => SpinnerText);
             }
         }

@@ -60,7 +60,7 @@ namespace LanteRex.ViewModels
         {
             get => _newTaskWorker ?? new AssignToWorker
             {
-                WorkerType = 0,
+                WorkerType = (int)TaskMemberTypeEnum.None,
                 WorkerId = 0,
                 WorkerName = string.Empty
             };
@@ -124,9 +124,9 @@ namespace LanteRex.ViewModels
 
                 // Only the first selected worker in each group is cleared, so at most one per
                 // group may be marked before this runs.
-                foreach (var worker in TaskWorkers)
+                foreach (var workerGroup in TaskWorkers)
                 {
-                    var selectedWorker = worker.FirstOrDefault(g => g.IsSelected);
+                    var selectedWorker = workerGroup.FirstOrDefault(g => g.IsSelected);
                     if (selectedWorker != null)
                     {
                         selectedWorker.IsSelected = false;

@@ -203,17 +203,17 @@ namespace LanteRex.ViewModels
                     {
                         using (CommonFunctions utils = new CommonFunctions(_lanteRexService, _platformService))
                         {
-                            Result<System.Collections.Generic.IEnumerable<TaskInfo>> r = await utils.GetMyTaskInfoAsync();
+                            Result<System.Collections.Generic.IEnumerable<TaskInfo>> tasksResult = await utils.GetMyTaskInfoAsync();
 
-                            if (!r.Success)
+                            if (!tasksResult.Success)
                             {
                                 // On failure the existing MyTasks stays unchanged; the finally
                                 // block still resets the busy and refresh flags.
-                                r.ResolveFailure();
+                                tasksResult.ResolveFailure();
                                 return;
                             }
 
-                            MyTasks = new ObservableCollection<TaskInfo>(r.Value);
+                            MyTasks = new ObservableCollection<TaskInfo>(tasksResult.Value);
                         }
                     }
                     catch

@@ -19,8 +19,8 @@ namespace LanteRex.Views
         {
             // ItemsSource must already be set, because Cast throws on null; an empty list yields
             // null.
-            var popElement = RecentsListView.ItemsSource.Cast<object>().FirstOrDefault();
-            RecentsListView.ScrollTo(popElement, ScrollToPosition.Start, true);
+            var firstItem = RecentsListView.ItemsSource.Cast<object>().FirstOrDefault();
+            RecentsListView.ScrollTo(firstItem, ScrollToPosition.Start, true);
         }
     }
 }

@@ -51,10 +51,10 @@ namespace LanteRex.Views
 
         void UpdateTabTitle()
         {
-            var me = CurrentPage is TasksPage;
+            var isTasksTab = CurrentPage is TasksPage;
             // The tasks tab shows a fixed title instead of its own; other tabs lend their title to
             // this page.
-            Title = me ? "My Tasks" : CurrentPage.Title;
+            Title = isTasksTab ? "My Tasks" : CurrentPage.Title;
         }
 
         /// <summary>

@@ -16,6 +16,6 @@ namespace LanteRex.Core.Interfaces
         /// The returned task completes with true when the accept label is chosen.
         /// </summary>
         System.Threading.Tasks.Task<bool> DisplayAlert(string title, string mesg, string acceptLabel, string cancelLabel);
-        void DisplayAlert(Result signInResult);
+        void DisplayAlert(Result result);
     }
 }
