@@ -244,16 +244,16 @@ namespace LanteRex.Core.Helpers
 
             // The fetched list replaces the cached OtherIntrays and is saved at once, so
             // GetOtherIntraysFromCache can serve it later.
-            var otherIntrays2 =
+            var otherIntrays =
                 JsonConvert.DeserializeObject<GetOtherIntraysResponse>(result.Value.Payload).ConvertToIntrayProfiles();
 
-            _platformService.Settings.OtherIntrays = new ObservableCollection<IntrayProfile>(otherIntrays2);
+            _platformService.Settings.OtherIntrays = new ObservableCollection<IntrayProfile>(otherIntrays);
             _platformService.Settings.SaveOtherSettings();
 
             return new Result<IEnumerable<IntrayProfile>>
             {
                 Success = true,
-                Value = otherIntrays2,
+                Value = otherIntrays,
                 Status = StatusCode.OK
             };
         }
@@ -505,8 +505,7 @@ namespace LanteRex.Core.Helpers
                     // the new values.
                     if (isRecentDocumentsPage)
                     {
-                        var si = JsonConvert.DeserializeObject<SessionInfo>(result.Value.SessionInfo);
-                        _platformService.Settings.SessionInfo = si;
+                        _platformService.Settings.SessionInfo = JsonConvert.DeserializeObject<SessionInfo>(result.Value.SessionInfo);
                         _platformService.Settings.SaveOtherSettings();
                         Messenger.Default.Send(ActionMessages.OnSessionInfoUpdated);
                     }
@@ -797,19 +796,19 @@ namespace LanteRex.Core.Helpers
         /// </summary>
         public void UpdateCachedData(PreferredIndexes currentPreference, List<PreferredIndexes> selectedIndexes)
         {
-            var dataArr = new List<PreferredIndexes>();
+            var preferences = new List<PreferredIndexes>();
 
             if (currentPreference.PreferenceType == (int)PreferenceTypes.FileName)
             {
-                dataArr = _platformService.Settings.FileNamePreferences.ToList();
+                preferences = _platformService.Settings.FileNamePreferences.ToList();
             }
             else if (currentPreference.PreferenceType == (int)PreferenceTypes.GroupSearchBy)
             {
-                dataArr = _platformService.Settings.GroupSearchByPreferences.ToList();
+                preferences = _platformService.Settings.GroupSearchByPreferences.ToList();
             }
             else if (currentPreference.PreferenceType == (int)PreferenceTypes.KeyIndexes)
             {
-                dataArr = _platformService.Settings.KeyIndexesPreferences.ToList();
+                preferences = _platformService.Settings.KeyIndexesPreferences.ToList();
             }
 
             // FileName and GroupSearchBy hold one choice per cabinet: every entry for the cabinet
@@ -817,7 +816,7 @@ namespace LanteRex.Core.Helpers
             if (currentPreference.PreferenceType == (int)PreferenceTypes.GroupSearchBy ||
                 currentPreference.PreferenceType == (int)PreferenceTypes.FileName)
             {
-                foreach (var item in dataArr)
+                foreach (var item in preferences)
                 {
                     if (item.CabinetId == currentPreference.CabinetId)
                     {
@@ -828,12 +827,12 @@ namespace LanteRex.Core.Helpers
 
                 if (currentPreference.PreferenceType == (int) PreferenceTypes.GroupSearchBy)
                 {
-                    _platformService.Settings.GroupSearchByPreferences = new ObservableCollection<PreferredIndexes>(dataArr);
+                    _platformService.Settings.GroupSearchByPreferences = new ObservableCollection<PreferredIndexes>(preferences);
 
                 }
                 else
                 {
-                    _platformService.Settings.FileNamePreferences = new ObservableCollection<PreferredIndexes>(dataArr);
+                    _platformService.Settings.FileNamePreferences = new ObservableCollection<PreferredIndexes>(preferences);
                 }
             }
             else if (currentPreference.PreferenceType == (int)PreferenceTypes.KeyIndexes)
@@ -841,7 +840,7 @@ namespace LanteRex.Core.Helpers
                 // Key indexes allow several per cabinet, so the cabinet's old entries are removed
                 // and replaced by one entry for each selected index; an empty selection clears
                 // them.
-                var newData = dataArr.Where(i => i.CabinetId != currentPreference.CabinetId).ToList();
+                var newData = preferences.Where(i => i.CabinetId != currentPreference.CabinetId).ToList();
 
                 newData.AddRange(selectedIndexes.Select(i =>
                     new PreferredIndexes
@@ -904,16 +903,16 @@ namespace LanteRex.Core.Helpers
             {
                 // Labels are matched without regard to case; with no match, the default pair has a
                 // null Value and is skipped.
-                var indexKey =
+                var matchingIndex =
                     documentIndexes.FirstOrDefault(
                         l => l.Key.Equals(preferredIndex.IndexLabel, StringComparison.InvariantCultureIgnoreCase));
 
-                if (string.IsNullOrWhiteSpace(indexKey.Value)) continue;
+                if (string.IsNullOrWhiteSpace(matchingIndex.Value)) continue;
 
-                keyValues.Add(indexKey.Value);
+                keyValues.Add(matchingIndex.Value);
                 // Removing the used pair means a second preference with the same label picks up
                 // the next value rather than repeating this one.
-                documentIndexes.Remove(indexKey);
+                documentIndexes.Remove(matchingIndex);
             }
 
             return keyValues;
@@ -1018,15 +1017,15 @@ namespace LanteRex.Core.Helpers
                 FileToUpload = filetoUpload.FullName
             };
 
-            var userIdNHeader = new Dictionary<string, string>
+            var tags = new Dictionary<string, string>
             {
                 {"cognitoUserId", PclEncryption.FromEncrypted(_platformService.Settings.MobileUserName)}
             };
 
-            // The file goes to the chosen intray's FolderId, sent as a header next to the user id.
-            userIdNHeader.Add("intray", selectedIntray.FolderId.ToString());
+            // The file goes to the chosen intray's FolderId, sent as a tag next to the user id.
+            tags.Add("intray", selectedIntray.FolderId.ToString());
 
-            var response = await _lanteRexService.UploadFileAsync(addFileRequest, userIdNHeader,
+            var response = await _lanteRexService.UploadFileAsync(addFileRequest, tags,
                 progressCallBack);
 
             if (!response.Success)
@@ -1048,7 +1047,7 @@ namespace LanteRex.Core.Helpers
             // moment to process the file. Only a failed request leads to another try; any parsed
             // status other than completed returns at once.
             var canProceed = false;
-            var qCounter = 1;
+            var statusRequestCount = 1;
 
             while (!canProceed)
             {
@@ -1058,10 +1057,10 @@ namespace LanteRex.Core.Helpers
                 {
                     try
                     {
-                        var uploadResultsVmResponse =
+                        var uploadStatusResponse =
                             JsonConvert.DeserializeObject<DocumentUploadResponse>(uploadResultsResponse.Value.Payload);
 
-                        switch (uploadResultsVmResponse.UploadStatus)
+                        switch (uploadStatusResponse.UploadStatus)
                         {
                             case DocumentUploadStatus.SuccessfullyAdded:
                                 // Progress is forced to 1 both on completion and on timeout so the
@@ -1098,13 +1097,13 @@ namespace LanteRex.Core.Helpers
                 }
 
                 // After the third failed status request the upload is reported as timed out.
-                if (qCounter >= 3 && !canProceed)
+                if (statusRequestCount >= 3 && !canProceed)
                 {
                     progressCallBack.Invoke(1);
                     return PredefinedResults.FailedToAddToTimedOut;
                 }
 
-                qCounter++;
+                statusRequestCount++;
                 if (!canProceed)
                     await Task.Delay(1000);
             }

@@ -149,10 +149,10 @@ namespace LanteRex.Core.Helpers
         public DateTime CacheExpirationTime { get; set; }
     }
 
-    public class CachedCollections<FileItem>
+    public class CachedCollections<T>
     {
         public string Name { get; set; }
-        public IList<FileItem> Collection { get; set; }
+        public IList<T> Collection { get; set; }
         public DateTime CacheExpirationTime { get; set; }
     }
     

@@ -58,8 +58,7 @@ namespace LanteRex.Core.Services
                 string filePath = SystemIoWrapper.PathCombine(_documentPath, fileName);
                 if (SystemIoWrapper.FileExists(filePath))
                 {
-                    var fileBytes = SystemIoWrapper.FileReadAllBytes(filePath);
-                    return fileBytes;
+                    return SystemIoWrapper.FileReadAllBytes(filePath);
                 }
             }
                 catch(Exception e)
@@ -157,8 +156,7 @@ namespace LanteRex.Core.Services
                 // Spaces are escaped as a URL needs them, e.g. "my doc.pdf" gives
                 // "file:/<root>/my%20doc.pdf", which still names the file written by GetSavePath.
                 revisedFileName = revisedFileName.Replace(" ", "%20");
-                string filePath = "file:/" + SystemIoWrapper.PathCombine(_documentPath, revisedFileName);
-                return filePath;
+                return "file:/" + SystemIoWrapper.PathCombine(_documentPath, revisedFileName);
             }
             catch (Exception e)
             {

@@ -173,10 +173,10 @@ namespace LanteRex.Core.Services
         RegionEndpoint identityPoolRegion = RegionEndpoint.GetBySystemName(regionString);
         // SRP authentication against the user pool needs no signed AWS credentials, so the
         // provider client runs with anonymous credentials.
-        AmazonCognitoIdentityProviderClient identityPoolProvider = new AmazonCognitoIdentityProviderClient(new AnonymousAWSCredentials(), identityPoolRegion);
+        AmazonCognitoIdentityProviderClient userPoolProvider = new AmazonCognitoIdentityProviderClient(new AnonymousAWSCredentials(), identityPoolRegion);
 
         var userPool = new CognitoUserPool(data.CognitoUserPoolId,
-          data.CognitoUserPoolClientId, identityPoolProvider, null);
+          data.CognitoUserPoolClientId, userPoolProvider, null);
 
         _cognitoUser = userPool.GetUser(data.MobileUserId);
         // On first registration this is the temporary password from the QR code. On silent logins
@@ -314,7 +314,7 @@ namespace LanteRex.Core.Services
     public string CreatePassword()
     {
       // Set up each character group in StringBuilder
-      StringBuilder characterSets = new StringBuilder();
+      StringBuilder password = new StringBuilder();
 
       using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
       {
@@ -344,7 +344,7 @@ namespace LanteRex.Core.Services
         {
           string chars = passwordCharacters[i];
           int pos = Next(0, chars.Length);
-          characterSets.Append(chars[pos]);
+          password.Append(chars[pos]);
         }
 
 
@@ -355,11 +355,11 @@ namespace LanteRex.Core.Services
           // Each extra character comes from a randomly chosen group.
           string chars = passwordCharacters[Next(0, 4)];
           int pos = Next(0, chars.Length);
-          characterSets.Append(chars[pos]);
+          password.Append(chars[pos]);
         }
       }
 
-      return characterSets.ToString();
+      return password.ToString();
     }
 
 
@@ -681,13 +681,13 @@ namespace LanteRex.Core.Services
 
     /// <summary>Removes a downloaded object from its bucket, logging any failure</summary>
     /// <param name="client">The S3 client used for the download</param>
-    /// <param name="downloadedFile">The request that was used to download the object</param>
-    private static async Task DeleteObjectFromBucketAsync(AmazonS3Client client, GetObjectRequest downloadedFile)
+    /// <param name="downloadRequest">The request that was used to download the object</param>
+    private static async Task DeleteObjectFromBucketAsync(AmazonS3Client client, GetObjectRequest downloadRequest)
     {
       try
       {
         // A default token is used, so user cancellation does not stop the cleanup delete.
-        await client.DeleteObjectAsync(downloadedFile.BucketName, downloadedFile.Key, default(CancellationToken));
+        await client.DeleteObjectAsync(downloadRequest.BucketName, downloadRequest.Key, default(CancellationToken));
       }
       catch (AmazonS3Exception ex)
       {
@@ -769,12 +769,12 @@ namespace LanteRex.Core.Services
           if (_cognitoCredentials == null)
           {
             // if required (session may well already have been saved across app invocations
-            var regionString = _platformService.Settings.IdentityPoolId.FromEncrypted();
+            var identityPoolId = _platformService.Settings.IdentityPoolId.FromEncrypted();
             // The full identity pool id is kept for the credentials call; only its prefix before
             // the colon gives the region.
-            RegionEndpoint identityPoolRegion = RegionEndpoint.GetBySystemName(regionString.Substring(0, regionString.IndexOf(':')));
+            RegionEndpoint identityPoolRegion = RegionEndpoint.GetBySystemName(identityPoolId.Substring(0, identityPoolId.IndexOf(':')));
 
-            _cognitoCredentials = _cognitoUser.GetCognitoAWSCredentials(regionString, identityPoolRegion);
+            _cognitoCredentials = _cognitoUser.GetCognitoAWSCredentials(identityPoolId, identityPoolRegion);
           }
 
           // note: if  session has expired, an exception will be thrown
@@ -840,8 +840,7 @@ namespace LanteRex.Core.Services
       CancellationToken cancellationToken = request.CanCancelTask ? CancellationToken : GetTimeoutToken();
 
       // returns null if the task is cancelled (that's normal behaviour)
-      Result<ResponseModel> response = await request.DeserializeOptimizedFromStreamCallAsync(cancellationToken);
-      return response;
+      return await request.DeserializeOptimizedFromStreamCallAsync(cancellationToken);
     }
     #endregion
 
