@@ -67,12 +67,12 @@ namespace LanteRex.Droid
                 var data = LoadFile(name);
                 var mail = new MailMessage();
                 mail.Load(data);
-                var f = mail.From.ToString();
+                var fromAddress = mail.From.ToString();
                 var mailItem = new MailItem
                 {
                     FileId = fileItem.FileId,
                     Version = fileItem.Version,
-                    From = string.IsNullOrWhiteSpace(f) ? "<Unknown>" : f,
+                    From = string.IsNullOrWhiteSpace(fromAddress) ? "<Unknown>" : fromAddress,
                     To = mail.To.ToString(),
                     Date = mail.Date == null ? string.Empty : $"{mail.Date.OriginalTime:dd MMM yyyy HH:mm}",
                     ReceivedDate = mail.ReceivedDate == null ? string.Empty : $"{mail.ReceivedDate.OriginalTime:dd MMM yyyy HH:mm}",

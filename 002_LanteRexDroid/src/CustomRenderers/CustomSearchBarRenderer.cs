@@ -26,11 +26,10 @@ namespace LanteRex.Droid.CustomRenderers
 			// before then.
 			if (Control != null)
 			{
-				var searchView = this.Control;
 				// The full resource name carries its own package, so the type and package
 				// arguments stay null.
 				int resId = Control.Resources.GetIdentifier("android:id/search_close_btn", null, null);
-			    var closeButton = searchView.FindViewById(resId);
+			    var closeButton = Control.FindViewById(resId);
 			    closeButton.SetBackgroundColor(Color.White);
                 //set custom image
                     (closeButton as ImageView)?.SetImageResource(Resource.Drawable.ic_close_clear_cancel_gray_24dp);
