@@ -17,10 +17,10 @@ namespace LanteRex.MobileService.Shared.Extensions
             // Returns 0 both when the element is missing and when its text is not an integer, e.g.
             // "abc" or "2147483648".
             var result = 0;
-            var intValue = element.Element(key);
-            if (intValue != null)
+            var child = element.Element(key);
+            if (child != null)
             {
-                int.TryParse(intValue.Value, out result);
+                int.TryParse(child.Value, out result);
             }
             return result;
         }

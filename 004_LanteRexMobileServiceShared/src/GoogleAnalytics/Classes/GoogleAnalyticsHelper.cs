@@ -21,7 +21,7 @@ namespace LanteRex.MobileService.Shared.GoogleAnalytics.Classes
         /// Measurement Protocol collect endpoint; "v" = "1" is the protocol version it expects.
         /// </summary>
         private readonly string endpoint = "https://www.google-analytics.com/collect";
-        private readonly string googleVersion = "1";
+        private readonly string protocolVersion = "1";
 
         /// <summary>
         /// Google Analytics Helper
@@ -41,7 +41,7 @@ namespace LanteRex.MobileService.Shared.GoogleAnalytics.Classes
 
             _primaryData = new List<KeyValuePair<string, string>>()
             {
-                new KeyValuePair<string, string>("v", googleVersion),
+                new KeyValuePair<string, string>("v", protocolVersion),
                 new KeyValuePair<string, string>("tid", _trackingId),
                 new KeyValuePair<string, string>("cid", _clientId),
             };
